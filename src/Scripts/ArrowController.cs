@@ -563,7 +563,7 @@ public class ArrowController : MonoBehaviour
                     }
                 
                     // 経過割合を速度と時間から割合で取得
-                    var rate = CurrentSplineRate + (1 / _targetFlightTime) * Time.deltaTime;
+                    rate = CurrentSplineRate + (1 / _targetFlightTime) * Time.deltaTime;
                     _shotInfo.SetCurrentSplineRate(rate);
                 }
 
@@ -833,9 +833,9 @@ public class ArrowController : MonoBehaviour
             if (distanceToEnemy < distanceToArrow && HasPassedEnemy())
             {
                 _globalPostFXController.SetComponentActive<MotionBlur>(true);
-                _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 1f, 0.05f, 0, onCompleted: () =>
+                _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 1f, 0.05f, 0, onComplete: () =>
                 {
-                    _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 0f, 1f, onCompleted: () =>
+                    _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 0f, 1f, onComplete: () =>
                     {
                         _globalPostFXController.SetComponentActive<MotionBlur>(false);
                     });
@@ -906,9 +906,9 @@ public class ArrowController : MonoBehaviour
                 if (!_arrowHitController.HasHitEnemy)
                 {
                     _globalPostFXController.SetComponentActive<MotionBlur>(true);
-                    _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 1f, 0.05f, 0, onCompleted: () =>
+                    _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 1f, 0.05f, 0, onComplete: () =>
                     {
-                        _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 0f, 1f, onCompleted: () =>
+                        _globalPostFXController.SetFloatProperty<MotionBlur>(mb => mb.intensity, 0f, 1f, onComplete: () =>
                         {
                             _globalPostFXController.SetComponentActive<MotionBlur>(false);
                         });

@@ -169,7 +169,7 @@ public class ScopeCameraController : MonoBehaviour
     
     public void ShowScopeContainer()
     {
-        _scopeContainerUIPC.ChangeLocalScale(0f, 1.0f, 0.67f, _curveIndex:3);
+        _scopeContainerUIPC.ChangeLocalScale(0f, 1.0f, 0.67f, curveIndex:3);
     }
     
     public void HideScope()

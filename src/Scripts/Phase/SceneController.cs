@@ -225,7 +225,7 @@ public class SceneController : MonoBehaviour
     /// </summary>
     /// <param name="targetPhase"> 目標のゲームフェーズ </param>
     /// <param name="delaySeconds"> 遅延時間 </param>
-    public void ChangeGamePhase(GamePhase targetPhase, float delaySeconds)
+    public void ChangeGamePhase(GamePhase targetPhase, float delaySeconds = 0f)
     {
         if (_changeGamePhaseCoroutine != null) StopCoroutine(_changeGamePhaseCoroutine);
         _changeGamePhaseCoroutine = StartCoroutine(ChangeGamePhaseCroutine(targetPhase, delaySeconds));

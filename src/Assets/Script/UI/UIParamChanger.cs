@@ -94,7 +94,7 @@ public class UIParamChanger : MonoBehaviour
     public void ChangeAlpha(
         float delaySeconds,
         float targetAlpha,
-        float duration,
+        float duration = 0f,
         int curveIndex = -1,
         bool ignoreTimescale = false)
     {
@@ -289,7 +289,7 @@ public class UIParamChanger : MonoBehaviour
     public void ChangeAnchoredPosition(
         float delaySeconds,
         Vector2 targetPos,
-        float duration,
+        float duration = 0f,
         int curveIndex = -1,
         bool ignoreTimescale = false)
     {
@@ -333,7 +333,7 @@ public class UIParamChanger : MonoBehaviour
     public void ChangeAnchoredPositionY(
         float delaySeconds,
         float targetY,
-        float duration,
+        float duration = 0f,
         int curveIndex = -1,
         bool ignoreTimescale = false)
     {
@@ -709,7 +709,7 @@ public class UIParamChanger : MonoBehaviour
     public void ChangeLocalScale(
         float delaySeconds,
         float targetRate,
-        float duration,
+        float duration = 0f,
         int curveIndex = -1,
         Axis axis = Axis.XYZ,
         bool ignoreTimescale = false)
@@ -1031,7 +1031,7 @@ public class UIParamChanger : MonoBehaviour
     public void ChangeColor(
         float delaySeconds,
         Color targetColor,
-        float duration,
+        float duration = 0f,
         int curveIndex = -1,
         bool ignoreTimescale = false)
     {

@@ -120,7 +120,7 @@ public class MainCameraController : MonoBehaviour
             return;
         }
         SceneController.GamePhase phase = _sceneController.CurrentGamePhase;
-        if ((SceneController.GamePhase.BossPhase <= phase && phase <= SceneController.GamePhase.Battle))
+        if ((SceneController.GamePhase.Battle <= phase && phase <= SceneController.GamePhase.Battle))
         {
             if (_arrowHitController.IsHitCountDone)
             {
@@ -409,7 +409,7 @@ public class MainCameraController : MonoBehaviour
     /// for Timeline Control.
     /// </summary>
     private void HideCastleName(){
-        _castleNameDissolveChanger.ChangeDissolveAmount(0, 1, 2, 0, onFinished: ()=>{
+        _castleNameDissolveChanger.ChangeDissolveAmount(0, 1, 2, 0, onComplete: ()=>{
             _castleNameImage.enabled = false;
         });
     }

@@ -26,7 +26,7 @@ public class NormalDissolveChanger : MonoBehaviour
         _nDissolve = GetComponent<NormalDissolve>();
     }
 
-    public void ChangeDissolveAmount(float delaySeconds, float targetAmount, float duration, int curveIndex = -1, System.Action onComplete = null)
+    public void ChangeDissolveAmount(float delaySeconds, float targetAmount, float duration = 0f, int curveIndex = -1, System.Action onComplete = null)
     {
         if (_amountCoroutine != null)
         {
@@ -126,7 +126,7 @@ public class NormalDissolveChanger : MonoBehaviour
         }
     }
     
-    public void ChangeGlowColor(float delaySeconds, Color targetColor, float duration, bool ignoreTimescale = false)
+    public void ChangeGlowColor(float delaySeconds, Color targetColor, float duration = 0f, bool ignoreTimescale = false)
     {
         if (_colorCoroutine != null)
         {

@@ -26,7 +26,7 @@ public class GradientEffectController : MonoBehaviour
     /// <param name="duration">かかる秒数</param>
     /// <param name="curveIndex">移動アニメーションに適用するカーブ</param>
     /// <param name="ignoreTimescale">timescaleの影響を無視するフラグ</param>
-    public void ShowGradient(float delaySeconds, float amount, float duration,int curveIndex = -1, bool ignoreTimescale = false)
+    public void ShowGradient(float delaySeconds, float amount, float duration = 0f,int curveIndex = -1, bool ignoreTimescale = false)
     {
         amount = Mathf.Clamp01(amount);
         _gradientContainerCGC.ChangeAlpha(delaySeconds,1f,duration, -1, false);

@@ -299,7 +299,7 @@ public class VFXLightningShot : MonoBehaviour
         }
     }
 
-    public void ChangeParamOnRising(float delaySeconds, float duration, int playerLv, int curveIndex)
+    public void ChangeParamOnRising(float delaySeconds, float duration, int playerLv, int curveIndex = -1)
     {
         float x = _dischargeTr.localScale.x;
         float y = _dischargeTr.localScale.y;
@@ -338,7 +338,7 @@ public class VFXLightningShot : MonoBehaviour
         }
     }
 
-    public void ChangeParamOnSky(float delaySeconds, float duration, int playerLv, int curveIndex)
+    public void ChangeParamOnSky(float delaySeconds, float duration, int playerLv, int curveIndex = -1)
     {
         switch (playerLv)
         {
@@ -374,7 +374,7 @@ public class VFXLightningShot : MonoBehaviour
         }
     }
 
-    public void ChangeParamOnStrike(float delaySeconds, float duration, int playerLv, int curveIndex)
+    public void ChangeParamOnStrike(float delaySeconds, float duration, int playerLv, int curveIndex = -1)
     {
         switch (playerLv)
         {

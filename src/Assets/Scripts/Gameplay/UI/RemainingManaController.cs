@@ -42,7 +42,7 @@ public class RemainingManaController : MonoBehaviour
         }
     }
 
-    public void SubtractManaAmount(float delaySeconds, int value, float duration, int curveIndex = -1)
+    public void SubtractManaAmount(float delaySeconds, int value, float duration = 0f, int curveIndex = -1)
     {
         if (_textCoroutine != null)
         {

@@ -189,9 +189,9 @@ public class VFXWindShot : MonoBehaviour
                 _visualEffect.SetFloat(_endTornadoSpeedID, -2.0f);                 //消滅時自身の回転速度
                 _visualEffect.SetFloat(_endTornadoVelocityID, -1.2f);              //消滅時回転する半径
                 //AuraとTrail
-                foreach (var i in _trails)
+                foreach (var t in _trails)
                 {
-                    i.enabled = false;
+                    t.enabled = false;
                 }
                 _frictionAuraController.Hide();
                 //Mesh

@@ -64,7 +64,7 @@ public class PostFXController : MonoBehaviour
 
     public void SetChromaticAberration(
         float intensityCenter, float intensityAround,
-        float positionX, float positionY,
+        float positionX = 0f, float positionY = 0f,
         float duration = 0f, float delay = 0f, int curveIndex = -1,
         bool ignoreTimeScale = false, Action onComplete = null)
     {
