@@ -33,7 +33,18 @@ namespace UnityEngine
         // Exceptions thrown by game code in messages, coroutines and invokes (logged and swallowed, as Unity does). Only the host clears it.
         public static readonly List<Exception> Errors = new List<Exception>();
 
-        public static void BeginSceneBuild() => s_building = true;
+        // Like Unity's, the loop's SynchronizationContext runs an await's continuation on the main thread, in the next frame.
+        sealed class LoopContext : System.Threading.SynchronizationContext
+        {
+            internal readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)> m_posted = new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>();
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => m_posted.Enqueue((d, state));
+            public override void Send(System.Threading.SendOrPostCallback d, object state) => d(state);
+            internal void Run() { int n = m_posted.Count; while (n-- > 0 && m_posted.TryDequeue(out var w)) { try { w.Item1(w.Item2); } catch (Exception ex) { Debug.LogException(ex); } } }
+        }
+        static readonly LoopContext s_context = new LoopContext();
+        static void UseContext() => System.Threading.SynchronizationContext.SetSynchronizationContext(s_context);
+
+        public static void BeginSceneBuild() { s_building = true; UseContext(); }
 
         public static void EndSceneBuild()
         {
@@ -46,6 +57,7 @@ namespace UnityEngine
 
         public static void Step(float frameSeconds)
         {
+            UseContext();
             Time.frameCount++;
             Time.unscaledDeltaTime = frameSeconds;
             Time.deltaTime = frameSeconds * Time.timeScale;
@@ -60,6 +72,7 @@ namespace UnityEngine
                     if (b.Send(MonoBehaviour.StartMsg) is IEnumerator e && b.m_running) b.StartCoroutine(e);
                 }
             foreach (var b in all) if (b.m_running && b.m_started) b.Send(MonoBehaviour.UpdateMsg);
+            s_context.Run();
             RunInvokes();
             RunCoroutines(false);
             foreach (var b in all) if (b.m_running && b.m_started) b.Send(MonoBehaviour.LateUpdateMsg);
@@ -82,6 +95,7 @@ namespace UnityEngine
             s_building = false;
             foreach (var go in GameObject.s_all.ToArray()) if (go.m_transform.m_parent == null) DestroyNow(go);
             GameObject.s_all.Clear();
+            while (s_context.m_posted.TryDequeue(out _)) { }
             s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroys.Clear();
             Time.s_time = Time.s_unscaled = 0; Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1f;
             Input.Reset();
