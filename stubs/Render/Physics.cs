@@ -151,9 +151,9 @@ namespace UnityEngine
             if (disc < 0) return false;
             float lo = Mathf.Max(0, -bq - Mathf.Sqrt(disc)), hi = Mathf.Min(max, -bq + Mathf.Sqrt(disc));
             if (lo > hi) return false;
-            float tm = MinArg(f, lo, hi);
-            if (f(tm) > 1e-5f) return false;
-            for (int i = 0; i < 60; i++) { float mid = (lo + tm) * 0.5f; if (f(mid) > 1e-6f) lo = mid; else tm = mid; }
+            float tm = MinArg(f, lo, hi), eps = 4e-7f * (1f + o.magnitude + s.Center.magnitude + B); // float rounding at these coordinates
+            if (f(tm) > eps) return false;
+            for (int i = 0; i < 60; i++) { float mid = (lo + tm) * 0.5f; if (f(mid) > eps) lo = mid; else tm = mid; }
             t = tm;
             return true;
         }

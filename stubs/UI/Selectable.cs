@@ -40,7 +40,7 @@ namespace UnityEngine.UI
         float _value;
 
         public float value { get => _value; set => Set(value, true); }
-        public float normalizedValue { get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, _value); set => value = Mathf.Lerp(minValue, maxValue, value); }
+        public float normalizedValue { get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, _value); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float v, bool notify)
