@@ -6,7 +6,7 @@ using Xunit;
 [Collection("engine")]
 public class PartsTests
 {
-    public PartsTests() => Scene.Fresh();
+    public PartsTests() => TestWorld.Fresh();
 
     [Fact]
     public void CanvasGroupFadeReachesItsAlphaAfterDelayAndDurationAndANewCallReplacesIt()
@@ -43,7 +43,7 @@ public class PartsTests
         var rt = (RectTransform)icon.transform;
         rt.sizeDelta = new Vector2(100, 100);
         var checker = icon.AddComponent<UIElementVisibilityChecker>();
-        Scene.Set(checker, "_canvas", canvas);
+        TestWorld.Set(checker, "_canvas", canvas);
         EngineLoop.EndSceneBuild();
         Canvas.ForceUpdateCanvases();
 

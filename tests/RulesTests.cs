@@ -8,7 +8,7 @@ using Xunit;
 [Collection("engine")]
 public class RulesTests
 {
-    public RulesTests() => Scene.Fresh();
+    public RulesTests() => TestWorld.Fresh();
 
     [Fact]
     public void PolygonalFrustumContainsOnlyPointsInsideItsFaces()
@@ -17,8 +17,8 @@ public class RulesTests
         var frustum = new GameObject("frustum").AddComponent<PolygonalFrustum>();
         Transform Corner(float x, float y, float z) { var t = new GameObject().transform; t.position = new Vector3(x, y, z); return t; }
         // a square base 4 wide, a square top 2 wide, 3 high (the sides lean inwards), corners wound as the faces' outward normals need
-        Scene.Set(frustum, "_bottomVertices", new[] { Corner(-2, 0, -2), Corner(2, 0, -2), Corner(2, 0, 2), Corner(-2, 0, 2) });
-        Scene.Set(frustum, "_topVertices", new[] { Corner(-1, 3, -1), Corner(1, 3, -1), Corner(1, 3, 1), Corner(-1, 3, 1) });
+        TestWorld.Set(frustum, "_bottomVertices", new[] { Corner(-2, 0, -2), Corner(2, 0, -2), Corner(2, 0, 2), Corner(-2, 0, 2) });
+        TestWorld.Set(frustum, "_topVertices", new[] { Corner(-1, 3, -1), Corner(1, 3, -1), Corner(1, 3, 1), Corner(-1, 3, 1) });
         EngineLoop.EndSceneBuild();
 
         Assert.True(frustum.Contains(new Vector3(0, 1, 0)));
@@ -97,8 +97,8 @@ public class RulesTests
         var go = new GameObject("score", typeof(RectTransform));
         var tmp = go.AddComponent<TextMeshProUGUI>();
         var formatter = go.AddComponent<FloatTextFormatter>();
-        Scene.Set(formatter, "_tmp", tmp);
-        Scene.Set(formatter, "_decimalPlaces", 2);
+        TestWorld.Set(formatter, "_tmp", tmp);
+        TestWorld.Set(formatter, "_decimalPlaces", 2);
         string S(int i) => "<sprite index=" + i + " tint=1>";
 
         formatter.Value = 12.349f;   // cut, not rounded

@@ -2,12 +2,13 @@ using System.Reflection;
 using UnityEngine;
 
 // Test helpers: a fresh stand-in world, and setting a serialized field the way the scene file would.
-static class Scene
+static class TestWorld
 {
     public static void Fresh()
     {
         EngineLoop.ResetAll();
         EngineLoop.Errors.Clear();
+        Random.InitState(0);
         PlayerPrefs.FilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "na-tests-" + System.Guid.NewGuid() + ".json");
     }
 
