@@ -113,7 +113,7 @@ namespace NocturneArcher
             ["TouchMouseCursor._enabled"] = true, // the touch cursor is on in the scene (job 14)
             ["FloatTextFormatter._decimalPlaces"] = 1, // scores read with one decimal, as the ranking keeps them (jobs 7, 12)
             ["ToggleButton._defaultEnabled"] = true, // the mute toggles start on, as their saved state does (job 13)
-            ["TextController._textList"] = new List<string> { "The castle of the Medusa lies beyond the forest.", "Its eye sees every archer who lingers.", "Draw, charge your magic, and shoot before it turns." }, // the prologue's lines (job 2)
+            ["TextController._textList"] = new List<string> { "(prologue line 1)", "(prologue line 2)", "(prologue line 3)" }, // the prologue's three lines: placeholders for the missing text (job 2)
         };
 
         static readonly string[] ElfParts = { "PartSweat", "RightArm", "PartRightDeltoid", "PartRightCape", "PartBowStringPull", "ArrowPart", "RightArmRelease",
