@@ -86,6 +86,7 @@ namespace NocturneArcher
             ["ArrowController._meshInsideChecker"] = "ArrowController._mountainMesh", // the checker sits on the mountain
             ["TitlePhaseController._firstTitleCanvas"] = "titleCanvas", ["TitlePhaseController._secondTitleCanvas"] = "titleCanvasSecond",
             ["arrowTr"] = "arrowController", ["playerTr"] = "mainCameraController",
+            ["pauseCanvasCGC"] = "pauseCanvas", ["pauseBGCanvasCGC"] = "pauseBGCanvas", // the pause canvases' fades
         };
 
         // Field keys shared across scripts although their type is an engine type: the scene's one monster, one spline...
