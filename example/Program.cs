@@ -20,6 +20,7 @@ namespace NocturneArcher
                 if (line.Trim() == "quit") break;
                 if (line.Trim().Length > 0 && !line.TrimStart().StartsWith("#")) { Console.WriteLine("> " + line.Trim()); game.Run(line); }
             }
+            Application.Quit(); // OnApplicationQuit, as the player sends it when the game ends
         }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float time => (float)s_time;
-        public static float unscaledTime => (float)s_unscaled;
         public static float realtimeSinceStartup => (float)s_unscaled;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }

@@ -20,13 +20,6 @@ namespace UnityEngine
         public Transform transform => m_transform;
         public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy => m_activeSelf && !m_destroyed && (m_transform.m_parent == null || m_transform.m_parent.m_gameObject.activeInHierarchy);
-        public bool CompareTag(string tag) => this.tag == tag;
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in s_all) if (go.name == name && go.activeInHierarchy) return go;
-            return null;
-        }
 
         public void SetActive(bool value)
         {
@@ -93,14 +86,13 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in m_components) if (c is T t) l.Add(t); return l.ToArray(); }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(l, includeInactive, true); return l.Count > 0 ? l[0] : default; }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(l, includeInactive, false); return l.ToArray(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(l, includeInactive); return l.ToArray(); }
 
-        void Collect<T>(List<T> list, bool includeInactive, bool first)
+        void Collect<T>(List<T> list, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return;
-            foreach (var c in m_components) if (c is T t) { list.Add(t); if (first) return; }
-            foreach (var ch in m_transform.m_children) { ch.m_gameObject.Collect(list, includeInactive, first); if (first && list.Count > 0) return; }
+            foreach (var c in m_components) if (c is T t) list.Add(t);
+            foreach (var ch in m_transform.m_children) ch.m_gameObject.Collect(list, includeInactive);
         }
 
         public T GetComponentInParent<T>(bool includeInactive = false) { var a = GetComponentsInParent<T>(includeInactive); return a.Length > 0 ? a[0] : default; }

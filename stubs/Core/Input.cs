@@ -16,8 +16,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -25,22 +23,19 @@ namespace UnityEngine
     public static class Input
     {
         static readonly bool[] s_buttons = new bool[3], s_down = new bool[3], s_up = new bool[3];
-        static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_keysDown = new HashSet<KeyCode>(), s_keysUp = new HashSet<KeyCode>();
-        static Touch[] s_touches = new Touch[0];
+        static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_keysDown = new HashSet<KeyCode>();
+        static readonly Touch[] s_touches = new Touch[0];
 
         public static Vector3 mousePosition { get; private set; }
         public static bool mousePresent { get; set; } = true;
         public static bool multiTouchEnabled { get; set; } = true;
         public static int touchCount => s_touches.Length;
         public static Touch GetTouch(int index) => s_touches[index];
-        public static Touch[] touches => (Touch[])s_touches.Clone();
 
         public static bool GetMouseButton(int button) => s_buttons[button];
         public static bool GetMouseButtonDown(int button) => s_down[button];
         public static bool GetMouseButtonUp(int button) => s_up[button];
-        public static bool GetKey(KeyCode key) => s_keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_keysUp.Contains(key);
 
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
         public static void SetMouseButton(int button, bool down)
@@ -52,19 +47,14 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down)
         {
             if (down ? !s_keys.Add(key) : !s_keys.Remove(key)) return;
-            (down ? s_keysDown : s_keysUp).Add(key);
+            if (down) s_keysDown.Add(key);
         }
-        public static void SetTouches(params Touch[] touches) => s_touches = (Touch[])touches.Clone();
 
-        // End of frame: clears Down/Up, drops ended touches and makes new or moved ones stationary.
+        // End of frame: clears Down/Up.
         internal static void EndFrame()
         {
             for (int i = 0; i < 3; i++) s_down[i] = s_up[i] = false;
-            s_keysDown.Clear(); s_keysUp.Clear();
-            var kept = new List<Touch>();
-            foreach (var t in s_touches)
-                if (t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled) { var k = t; k.phase = TouchPhase.Stationary; kept.Add(k); }
-            s_touches = kept.ToArray();
+            s_keysDown.Clear();
         }
 
         internal static void Reset()
@@ -72,7 +62,6 @@ namespace UnityEngine
             EndFrame();
             for (int i = 0; i < 3; i++) s_buttons[i] = false;
             s_keys.Clear();
-            s_touches = new Touch[0];
             mousePosition = Vector3.zero;
             mousePresent = multiTouchEnabled = true;
         }

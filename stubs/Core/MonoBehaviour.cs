@@ -128,11 +128,4 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) => m_predicate = predicate;
         public override bool keepWaiting => !m_predicate();
     }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) => m_predicate = predicate;
-        public override bool keepWaiting => m_predicate();
-    }
 }

@@ -39,9 +39,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Remove(key); S.ints[key] = value; Save(); }
         public static void SetFloat(string key, float value) { Remove(key); S.floats[key] = value; Save(); }
         public static void SetString(string key, string value) { Remove(key); S.strings[key] = value; Save(); }
-        public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
         public static void DeleteKey(string key) { Remove(key); Save(); }
-        public static void DeleteAll() { s_store = new Store(); Save(); }
         static void Remove(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); }
 
         public static void Save()

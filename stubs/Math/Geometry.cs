@@ -13,7 +13,6 @@ namespace UnityEngine
         public float yMin => MathF.Min(y, y + height);
         public float yMax => MathF.Max(y, y + height);
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
     }
 
     public struct Plane

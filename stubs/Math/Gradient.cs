@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum GradientMode { Blend, Fixed }
-
     public struct GradientColorKey
     {
         public Color color;
@@ -23,10 +21,6 @@ namespace UnityEngine
     {
         GradientColorKey[] _colorKeys = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
         GradientAlphaKey[] _alphaKeys = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
-        public GradientMode mode;
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { _colorKeys = Sorted(colorKeys, k => k.time); _alphaKeys = Sorted(alphaKeys, k => k.time); }
-
-        static T[] Sorted<T>(T[] keys, Func<T, float> time) { var a = (T[])keys.Clone(); Array.Sort(a, (p, q) => time(p).CompareTo(time(q))); return a; }
 
         public Color Evaluate(float time)
         {
@@ -35,7 +29,7 @@ namespace UnityEngine
             return c;
         }
 
-        // Blend: linear between the keys around t; Fixed: the value of the first key at or after t.
+        // Linear between the keys around t.
         Vector4 Sample<T>(T[] keys, float t, Func<T, float> time, Func<T, Vector4> val)
         {
             if (keys.Length == 0) return new Vector4(1, 1, 1, 1);
@@ -44,7 +38,6 @@ namespace UnityEngine
             {
                 float t1 = time(keys[i]);
                 if (t > t1) continue;
-                if (mode == GradientMode.Fixed) return val(keys[i]);
                 float t0 = time(keys[i - 1]), f = t1 > t0 ? (t - t0) / (t1 - t0) : 1;
                 Vector4 a = val(keys[i - 1]), b = val(keys[i]);
                 return a + (b - a) * f;

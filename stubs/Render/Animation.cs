@@ -41,23 +41,20 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         class State { public string name; public float time; public double stamp; }
-        static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
         readonly Dictionary<int, object> _params = new Dictionary<int, object>();
         readonly Dictionary<int, State> _layers = new Dictionary<int, State>();
         float _speed = 1f;
         public RuntimeAnimatorController runtimeAnimatorController;
-        public bool keepAnimatorStateOnDisable;
 
         // A stable hash (FNV-1a), so names and hashes match across runs.
         public static int StringToHash(string name)
         {
             uint h = 2166136261;
             foreach (char c in name) { h ^= c; h *= 16777619; }
-            lock (s_names) s_names[(int)h] = name;
             return (int)h;
         }
 
-        public float speed { get => _speed; set { foreach (var s in _layers.Values) Advance(s); _speed = value; } }
+        public float speed { set { foreach (var s in _layers.Values) Advance(s); _speed = value; } }
 
         void Advance(State s)
         {
@@ -100,8 +97,6 @@ namespace UnityEngine
             s.name = stateName;
             if (!same) foreach (var b in GetBehaviours<StateMachineBehaviour>()) b.OnStateEnter(this, Info(s), li);
         }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
-            => Play(s_names.TryGetValue(stateNameHash, out var n) ? n : stateNameHash.ToString(), layer, normalizedTime);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
         {
             Play(stateName, layer, 0f);
@@ -128,11 +123,6 @@ namespace UnityEngine
         T Get<T>(int id) => _params.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetTrigger(string name) => _params[StringToHash(name)] = true;
         public void ResetTrigger(string name) => _params[StringToHash(name)] = false;
-        public void SetBool(string name, bool v) => _params[StringToHash(name)] = v;
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
-        public void SetFloat(string name, float v) => _params[StringToHash(name)] = v;
-        public float GetFloat(string name) => Get<float>(StringToHash(name));
-        public void SetInteger(string name, int v) => _params[StringToHash(name)] = v;
-        public int GetInteger(string name) => Get<int>(StringToHash(name));
     }
 }

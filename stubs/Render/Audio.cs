@@ -28,45 +28,31 @@ namespace UnityEngine
         public AudioMixerGroup outputAudioMixerGroup;
         // What PlayOneShot played last (host reads these).
         public AudioClip lastOneShotClip;
-        public float lastOneShotVolume;
         public double lastOneShotTime;
-        double _start = double.NaN, _pausedAt; // _start: the moment the clip's position 0 plays
+        double _start = double.NaN; // the moment the clip's position 0 plays
         float _offset;
-        bool _paused;
         List<(AudioClip clip, double end)> _shots = new List<(AudioClip, double)>();
 
         static double Now => Time.s_unscaled;
-        double Elapsed => ((_paused ? _pausedAt : Now) - _start) * pitch;
-        bool ClipPlaying => !double.IsNaN(_start) && clip != null && (loop || Elapsed < clip.length);
+        bool ClipPlaying => !double.IsNaN(_start) && clip != null && (loop || (Now - _start) * pitch < clip.length);
         public bool isPlaying
         {
             get
             {
-                if (!isActiveAndEnabled || _paused) return false;
+                if (!isActiveAndEnabled) return false;
                 _shots.RemoveAll(s => s.end <= Now);
                 return ClipPlaying || _shots.Count > 0;
             }
         }
-        public float time
-        {
-            get
-            {
-                if (double.IsNaN(_start) || clip == null) return _offset;
-                double e = Math.Max(0, Elapsed);
-                return (float)(loop && clip.length > 0 ? e % clip.length : Math.Min(e, clip.length));
-            }
-            set { if (double.IsNaN(_start)) _offset = value; else _start = (_paused ? _pausedAt : Now) - value / pitch; }
-        }
-        public int timeSamples { get => (int)(time * (clip != null ? clip.frequency : 44100)); set => time = value / (float)(clip != null ? clip.frequency : 44100); }
+        public float time { set { if (double.IsNaN(_start)) _offset = value; else _start = Now - value / pitch; } }
+        public int timeSamples { set => time = value / (float)(clip != null ? clip.frequency : 44100); }
 
         public void Play() => PlayScheduled(Now);
-        public void PlayScheduled(double dspTime) { _start = dspTime - _offset / pitch; _offset = 0; _paused = false; }
-        public void Stop() { _start = double.NaN; _offset = 0; _paused = false; _shots.Clear(); }
-        public void Pause() { if (!_paused && isPlaying) { _paused = true; _pausedAt = Now; } }
-        public void UnPause() { if (_paused) { _start += Now - _pausedAt; _paused = false; } }
+        public void PlayScheduled(double dspTime) { _start = dspTime - _offset / pitch; _offset = 0; }
+        public void Stop() { _start = double.NaN; _offset = 0; _shots.Clear(); }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            lastOneShotClip = clip; lastOneShotVolume = volumeScale; lastOneShotTime = Now;
+            lastOneShotClip = clip; lastOneShotTime = Now;
             if (clip != null) _shots.Add((clip, Now + clip.length / pitch));
         }
     }
@@ -81,8 +67,5 @@ namespace UnityEngine.Audio
         public bool GetFloat(string name, out float value) => _exposed.TryGetValue(name, out value);
     }
 
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer;
-    }
+    public class AudioMixerGroup : Object { }
 }

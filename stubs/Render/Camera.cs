@@ -6,13 +6,11 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth, orthographicSize = 5f;
+        public float fieldOfView = 60f, nearClipPlane = 0.3f, orthographicSize = 5f;
         public bool orthographic;
         public int cullingMask = -1;
         public RenderTexture targetTexture;
-        float? _aspect;
-        public float aspect { get => _aspect ?? (float)pixelWidth / pixelHeight; set => _aspect = value; }
-        public void ResetAspect() => _aspect = null;
+        public float aspect => (float)pixelWidth / pixelHeight;
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
@@ -22,7 +20,7 @@ namespace UnityEngine
             get
             {
                 foreach (var c in FindObjectsOfType<Camera>())
-                    if (c != null && c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera")) return c;
+                    if (c != null && c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
         }

@@ -7,7 +7,7 @@ namespace Live2D.Cubism.Core
     public class CubismParameter : MonoBehaviour
     {
         public string Id;
-        public float Value, MinimumValue, MaximumValue, DefaultValue;
+        public float Value, MinimumValue, MaximumValue;
     }
 
     public class CubismPart : MonoBehaviour

@@ -9,12 +9,10 @@ namespace UnityEngine
     {
         MinMaxCurve _startSpeed = 5f, _velX, _velY, _velZ;
         MinMaxGradient _startColor = Color.white;
-        bool _velEnabled;
         public bool isPlaying { get; private set; } = true;
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public int clearCount { get; private set; }
-        public void Clear() => clearCount++;
+        public void Clear() { }
 
         public MainModule main => new MainModule(this);
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(this);
@@ -31,7 +29,7 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal VelocityOverLifetimeModule(ParticleSystem p) { ps = p; }
-            public bool enabled { get => ps._velEnabled; set => ps._velEnabled = value; }
+            public bool enabled { set { } }
             public MinMaxCurve x { get => ps._velX; set => ps._velX = value; }
             public MinMaxCurve y { get => ps._velY; set => ps._velY = value; }
             public MinMaxCurve z { get => ps._velZ; set => ps._velZ = value; }
@@ -44,8 +42,8 @@ namespace UnityEngine
             public AnimationCurve curveMin, curveMax;
             public MinMaxCurve(float constant) : this() { constantMin = constantMax = constant; }
             public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-            public float constant { get => constantMax; set => constantMax = value; }
-            public AnimationCurve curve { get => curveMax; set => curveMax = value; }
+            public float constant => constantMax;
+            public AnimationCurve curve => curveMax;
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
@@ -58,10 +56,9 @@ namespace UnityEngine
             public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
             public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; gradientMax = gradient; }
             public MinMaxGradient(Gradient min, Gradient max) : this() { mode = ParticleSystemGradientMode.TwoGradients; gradientMin = min; gradientMax = max; }
-            public Color color { get => colorMax; set => colorMax = value; }
-            public Gradient gradient { get => gradientMax; set => gradientMax = value; }
+            public Color color => colorMax;
+            public Gradient gradient => gradientMax;
             public static implicit operator MinMaxGradient(Color c) => new MinMaxGradient(c);
-            public static implicit operator MinMaxGradient(Gradient g) => new MinMaxGradient(g);
         }
     }
 

@@ -14,19 +14,11 @@ namespace UnityEngine
         static readonly string[] s_names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
             null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null };
         int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int v) => new LayerMask { m_Mask = v };
         // Host API: the scene's layer table.
         public static void SetLayerName(int layer, string name) => s_names[layer] = name;
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
         public static int NameToLayer(string name) => Array.IndexOf(s_names, name);
-        public static int GetMask(params string[] names)
-        {
-            int m = 0;
-            foreach (var n in names) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
     }
 
     public struct RaycastHit
@@ -34,10 +26,9 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
-    // A convex shape in world space: a segment a-b swept by radius r (sphere, capsule) or an oriented box.
+    // A convex shape in world space: a segment a-b swept by radius r (sphere) or an oriented box.
     internal struct Shape
     {
         public bool box;
@@ -98,22 +89,6 @@ namespace UnityEngine
         {
             var s = AbsScale(transform);
             return new Shape { box = true, c = transform.TransformPoint(center), rot = transform.rotation, half = new Vector3(size.x * s.x, size.y * s.y, size.z * s.z) * 0.5f };
-        }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        public int direction = 1;
-        internal override Shape WorldShape()
-        {
-            var s = AbsScale(transform);
-            var axis = direction == 0 ? Vector3.right : direction == 1 ? Vector3.up : Vector3.forward;
-            float along = s[direction], across = direction == 0 ? Mathf.Max(s.y, s.z) : direction == 1 ? Mathf.Max(s.x, s.z) : Mathf.Max(s.x, s.y);
-            float r = radius * across, h = Mathf.Max(0f, height * along * 0.5f - r);
-            var c = transform.TransformPoint(center); var w = transform.rotation * axis * h;
-            return new Shape { a = c - w, b = c + w, r = r };
         }
     }
 

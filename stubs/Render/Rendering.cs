@@ -19,7 +19,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
         internal static readonly PropertyStore globals = new PropertyStore();
         public static int PropertyToID(string name)
         {
@@ -29,10 +28,7 @@ namespace UnityEngine
                 return id;
             }
         }
-        public static Shader Find(string name) => found.TryGetValue(name, out var s) ? s : found[name] = new Shader { name = name };
         public static void SetGlobalFloat(string name, float value) => globals.Set(PropertyToID(name), value);
-        public static void SetGlobalFloat(int id, float value) => globals.Set(id, value);
-        public static float GetGlobalFloat(string name) => globals.GetF(PropertyToID(name));
     }
 
     public class Material : Object
@@ -48,28 +44,18 @@ namespace UnityEngine
             mainTextureOffset = m.mainTextureOffset;
         }
         static int Id(string n) => Shader.PropertyToID(n);
-        public bool HasProperty(string n) => store.Has(Id(n));
         public bool HasProperty(int id) => store.Has(id);
         public void SetFloat(string n, float v) => store.Set(Id(n), v);
         public void SetFloat(int id, float v) => store.Set(id, v);
         public float GetFloat(string n) => store.GetF(Id(n));
         public float GetFloat(int id) => store.GetF(id);
         public void SetInt(string n, int v) => store.Set(Id(n), (float)v);
-        public void SetInt(int id, int v) => store.Set(id, (float)v);
-        public int GetInt(string n) => (int)store.GetF(Id(n));
-        public int GetInt(int id) => (int)store.GetF(id);
         public void SetColor(string n, Color v) => store.Set(Id(n), v);
         public void SetColor(int id, Color v) => store.Set(id, v);
         public Color GetColor(string n) => store.GetV(Id(n));
-        public Color GetColor(int id) => store.GetV(id);
         public void SetVector(string n, Vector4 v) => store.Set(Id(n), v);
-        public void SetVector(int id, Vector4 v) => store.Set(id, v);
         public Vector4 GetVector(string n) => store.GetV(Id(n));
-        public Vector4 GetVector(int id) => store.GetV(id);
         public void SetTexture(string n, Texture t) => store.Set(Id(n), t);
-        public void SetTexture(int id, Texture t) => store.Set(id, t);
-        public Texture GetTexture(string n) => store.Get<Texture>(Id(n));
-        public Texture GetTexture(int id) => store.Get<Texture>(id);
     }
 
     public class Renderer : Component
@@ -81,7 +67,7 @@ namespace UnityEngine
         public int sortingOrder;
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public Material sharedMaterial { get => _shared.Length > 0 ? _shared[0] : null; set => sharedMaterials = new[] { value }; }
-        public Material[] sharedMaterials { get => (Material[])_shared.Clone(); set { _shared = (Material[])value.Clone(); _own = new bool[_shared.Length]; } }
+        public Material[] sharedMaterials { set { _shared = (Material[])value.Clone(); _own = new bool[_shared.Length]; } }
         // Like Unity: the first access makes this renderer's own copy of each shared material.
         Material Own(int i)
         {
@@ -92,7 +78,6 @@ namespace UnityEngine
         public Material material
         {
             get { if (_shared.Length == 0) sharedMaterial = new Material { name = "Default-Material" }; return Own(0); }
-            set { sharedMaterial = value; _own[0] = true; }
         }
         public Material[] materials
         {
@@ -119,7 +104,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public float intensity = 1f, range = 10f;
-        public Color color = Color.white;
     }
 
     public static class RenderSettings
@@ -130,8 +114,7 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static int instancedDrawCalls, instancesDrawn;
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { instancedDrawCalls++; instancesDrawn += matrices.Length; }
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
     }
 }
 

@@ -19,8 +19,6 @@ namespace UnityEngine.Rendering
         protected T m_Value;
         public VolumeParameter(T value = default, bool overrideState = false) { m_Value = value; this.overrideState = overrideState; }
         public virtual T value { get => m_Value; set => m_Value = value; }
-        public static implicit operator T(VolumeParameter<T> p) => p.value;
-        public override string ToString() => $"{value} ({(overrideState ? "override" : "default")})";
     }
 
     public class FloatParameter : VolumeParameter<float> { public FloatParameter(float v, bool o = false) : base(v, o) { } }
@@ -40,17 +38,6 @@ namespace UnityEngine.Rendering
     public abstract class VolumeComponent : Object
     {
         public bool active = true;
-        // Every VolumeParameter field, in declaration order.
-        public IReadOnlyList<VolumeParameter> parameters
-        {
-            get
-            {
-                var list = new List<VolumeParameter>();
-                foreach (var f in GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (typeof(VolumeParameter).IsAssignableFrom(f.FieldType) && f.GetValue(this) is VolumeParameter p) list.Add(p);
-                return list;
-            }
-        }
         // A copy whose parameters are its own.
         internal VolumeComponent Copy()
         {
@@ -71,14 +58,6 @@ namespace UnityEngine.Rendering
             component = null;
             return false;
         }
-        public bool Has<T>() where T : VolumeComponent => TryGet<T>(out _);
-        public T Add<T>(bool overrides = false) where T : VolumeComponent, new()
-        {
-            var c = new T { name = typeof(T).Name };
-            if (overrides) foreach (var p in c.parameters) p.overrideState = true;
-            components.Add(c);
-            return c;
-        }
         internal VolumeProfile Copy()
         {
             var p = new VolumeProfile { name = name + "(Clone)" };
@@ -89,8 +68,6 @@ namespace UnityEngine.Rendering
 
     public class Volume : Behaviour
     {
-        public bool isGlobal = true;
-        public float weight = 1f, priority;
         public VolumeProfile sharedProfile;
         VolumeProfile _instance;
         // Like Unity: reading profile gives this volume its own copy of the shared profile.

@@ -15,10 +15,9 @@ namespace UnityEngine
 
         RenderMode _renderMode;
         Camera _worldCamera;
-        float _planeDistance = 100f;
         public RenderMode renderMode { get => _renderMode; set { _renderMode = value; Place(); } }
         public Camera worldCamera { get => _worldCamera; set { _worldCamera = value; Place(); } }
-        public float planeDistance { get => _planeDistance; set { _planeDistance = value; Place(); } }
+        public float planeDistance { get; } = 100f;
         public int sortingOrder;
         internal Vector2 CanvasSize = new Vector2(Screen.width, Screen.height);
 
@@ -103,11 +102,9 @@ namespace UnityEngine
     public class CanvasRenderer : Component
     {
         Color _color = Color.white;
-        Material _material;
 
         public void SetAlpha(float alpha) => _color.a = alpha;
         public float GetAlpha() => _color.a;
-        public void SetMaterial(Material material, int index) => _material = material;
-        public Material GetMaterial(int index = 0) => _material;
+        public void SetMaterial(Material material, int index) { }
     }
 }

@@ -19,15 +19,13 @@ namespace UnityEngine.EventSystems
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerMoveHandler : IEventSystemHandler { void OnPointerMove(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
-        public EventSystem eventSystem { get; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -36,20 +34,16 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public Vector2 position, pressPosition, delta;
+        public Vector2 position, pressPosition;
         public InputButton button;
-        public int pointerId, clickCount;
+        public int clickCount;
         public bool dragging;
         public GameObject pointerEnter, pointerPress, pointerDrag;
-        public RaycastResult pointerCurrentRaycast, pointerPressRaycast;
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public Vector2 screenPosition;
-        public float distance;
-        public int index, depth, sortingOrder;
     }
 
     public class EventSystem : UIBehaviour
@@ -64,7 +58,7 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             Canvas.ForceUpdateCanvases();
-            var hits = new List<(Graphic g, Canvas root, (int, int, int, int) key)>();
+            var hits = new List<(Graphic g, (int, int, int, int) key)>();
             int rootIndex = 0;
             foreach (var root in Canvas.Roots())
             {
@@ -74,19 +68,10 @@ namespace UnityEngine.EventSystems
                 Walk(root.transform, root, eventData.position, true, key, ref depth, hits);
             }
             hits.Sort((a, b) => b.key.CompareTo(a.key));
-            foreach (var (g, root, key) in hits)
-            {
-                var cam = root.EventCamera;
-                raycastResults.Add(new RaycastResult
-                {
-                    gameObject = g.gameObject, screenPosition = eventData.position, index = raycastResults.Count,
-                    depth = key.Item4, sortingOrder = root.sortingOrder,
-                    distance = cam != null ? Vector3.Distance(cam.transform.position, g.transform.position) : 0f,
-                });
-            }
+            foreach (var (g, _) in hits) raycastResults.Add(new RaycastResult { gameObject = g.gameObject });
         }
 
-        static void Walk(Transform t, Canvas root, Vector2 pos, bool raycastable, (int, int, int, int) key, ref int depth, List<(Graphic, Canvas, (int, int, int, int))> hits)
+        static void Walk(Transform t, Canvas root, Vector2 pos, bool raycastable, (int, int, int, int) key, ref int depth, List<(Graphic, (int, int, int, int))> hits)
         {
             if (!t.gameObject.activeSelf) return;
             var canvas = t.GetComponent<Canvas>();
@@ -100,7 +85,7 @@ namespace UnityEngine.EventSystems
             if (raycastable)
                 foreach (var gr in t.GetComponents<Graphic>())
                     if (gr.raycastTarget && gr.enabled && RectTransformUtility.RectangleContainsScreenPoint(gr.rectTransform, pos, root.EventCamera))
-                        hits.Add((gr, root, (key.Item1, key.Item2, key.Item3, depth)));
+                        hits.Add((gr, (key.Item1, key.Item2, key.Item3, depth)));
             foreach (Transform c in t) Walk(c, root, pos, raycastable, key, ref depth, hits);
         }
     }

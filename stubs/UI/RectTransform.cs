@@ -13,7 +13,6 @@ namespace UnityEngine
 
         public Vector2 anchorMin { get => _anchorMin; set => Relayout(() => _anchorMin = value); }
         public Vector2 anchorMax { get => _anchorMax; set => Relayout(() => _anchorMax = value); }
-        public Vector2 pivot { get => _pivot; set => Relayout(() => _pivot = value); }
         public Vector2 sizeDelta { get => _sizeDelta; set => Relayout(() => _sizeDelta = value); }
 
         public Vector2 anchoredPosition

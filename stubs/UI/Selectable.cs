@@ -39,11 +39,10 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged = new SliderEvent();
         float _value;
 
-        public float value { get => _value; set => Set(value, true); }
+        public float value { get => _value; set => Set(value); }
         public float normalizedValue { get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, _value); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
 
-        void Set(float v, bool notify)
+        void Set(float v)
         {
             v = Mathf.Clamp(v, minValue, maxValue);
             if (wholeNumbers) v = Mathf.Round(v);
@@ -52,7 +51,7 @@ namespace UnityEngine.UI
             float n = normalizedValue;
             if (fillRect != null) { fillRect.anchorMin = new Vector2(0f, fillRect.anchorMin.y); fillRect.anchorMax = new Vector2(n, fillRect.anchorMax.y); }
             if (handleRect != null) { handleRect.anchorMin = new Vector2(n, handleRect.anchorMin.y); handleRect.anchorMax = new Vector2(n, handleRect.anchorMax.y); }
-            if (notify) onValueChanged.Invoke(v);
+            onValueChanged.Invoke(v);
         }
 
         public void OnPointerDown(PointerEventData eventData) => Drag(eventData);
@@ -73,10 +72,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class GridLayoutGroup : UIBehaviour
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-
         public Vector2 cellSize = new Vector2(100f, 100f), spacing;
-        public Constraint constraint;
         public int constraintCount = 2;
 
         void LateUpdate()
@@ -85,17 +81,14 @@ namespace UnityEngine.UI
             var kids = new List<RectTransform>();
             foreach (Transform c in transform) if (c.gameObject.activeSelf && c is RectTransform k) kids.Add(k);
             if (rt == null || kids.Count == 0) return;
-            int cols = constraint == Constraint.FixedColumnCount ? constraintCount
-                : constraint == Constraint.FixedRowCount ? (kids.Count + constraintCount - 1) / constraintCount
-                : Mathf.FloorToInt((rt.rect.width + spacing.x + 0.001f) / (cellSize.x + spacing.x));
-            cols = Mathf.Max(1, cols);
+            int cols = Mathf.Max(1, Mathf.FloorToInt((rt.rect.width + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
             for (int i = 0; i < kids.Count; i++)
             {
                 var k = kids[i];
                 k.anchorMin = k.anchorMax = new Vector2(0f, 1f);
                 k.sizeDelta = cellSize;
-                k.anchoredPosition = new Vector2((i % cols) * (cellSize.x + spacing.x) + cellSize.x * k.pivot.x,
-                                                 -((i / cols) * (cellSize.y + spacing.y) + cellSize.y * (1f - k.pivot.y)));
+                k.anchoredPosition = new Vector2((i % cols) * (cellSize.x + spacing.x) + cellSize.x * 0.5f,
+                                                 -((i / cols) * (cellSize.y + spacing.y) + cellSize.y * 0.5f));
             }
         }
     }

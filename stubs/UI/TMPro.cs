@@ -41,6 +41,6 @@ namespace TMPro
     public class TMP_SubMeshUI : MaskableGraphic
     {
         Material _sharedMaterial;
-        public Material sharedMaterial { get => _sharedMaterial != null ? _sharedMaterial : (_sharedMaterial = new Material { name = "TMP SubMesh Material" }); set => _sharedMaterial = value; }
+        public Material sharedMaterial { get => _sharedMaterial != null ? _sharedMaterial : (_sharedMaterial = new Material { name = "TMP SubMesh Material" }); }
     }
 }

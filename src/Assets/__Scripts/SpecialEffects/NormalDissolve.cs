@@ -11,8 +11,8 @@ using UnityEngine.UI;
 [DisallowMultipleComponent]
 public class NormalDissolve : UIBehaviour, IMaterialModifier
 {
-    public readonly int dissolveAmountPropertyId = Shader.PropertyToID("_DissolveAmount");
-    public readonly int glowColorPropertyId = Shader.PropertyToID("_GlowColor");
+    private readonly int _dissolveAmountID = Shader.PropertyToID("_DissolveAmount");
+    private readonly int _glowColorID = Shader.PropertyToID("_GlowColor");
 
     // 0で全て表示、1で全て消える
     [SerializeField, Range(0f, 1f)] private float _dissolveAmount;
@@ -31,18 +31,6 @@ public class NormalDissolve : UIBehaviour, IMaterialModifier
 
     [System.NonSerialized]
     private Graphic _graphic;
-    public Graphic graphic
-    {
-        get
-        {
-            if (!_graphic)
-            {
-                return _graphic = GetComponent<Graphic>();
-            }
-
-            return _graphic;
-        }
-    }
 
     [System.NonSerialized]
     private Material _dissolveMaterial;
@@ -50,7 +38,8 @@ public class NormalDissolve : UIBehaviour, IMaterialModifier
     protected override void OnEnable()
     {
         base.OnEnable();
-        if (graphic == null)
+        _graphic = GetComponent<Graphic>();
+        if (_graphic == null)
         {
             return;
         }
@@ -66,7 +55,7 @@ public class NormalDissolve : UIBehaviour, IMaterialModifier
         }
         _dissolveMaterial = null;
 
-        if (graphic != null)
+        if (_graphic != null)
         {
             _graphic.SetMaterialDirty();
         }
@@ -94,18 +83,18 @@ public class NormalDissolve : UIBehaviour, IMaterialModifier
         }
 
         _dissolveMaterial.CopyPropertiesFromMaterial(baseMaterial);
-        _dissolveMaterial.SetFloat(dissolveAmountPropertyId, _dissolveAmount);
-        _dissolveMaterial.SetColor(glowColorPropertyId, _glowColor);
+        _dissolveMaterial.SetFloat(_dissolveAmountID, _dissolveAmount);
+        _dissolveMaterial.SetColor(_glowColorID, _glowColor);
 
         return _dissolveMaterial;
     }
 
     public void SetMaterialDirty()
     {
-        if (!IsActive() || graphic == null)
+        if (!IsActive() || _graphic == null)
         {
             return;
         }
-        graphic.SetMaterialDirty();
+        _graphic.SetMaterialDirty();
     }
 }

@@ -46,11 +46,6 @@ public class ShaderPropertyChanger : MonoBehaviour
         ChangeFloat(propertyID, 0, value, value, 0);
     }
 
-    public void SetFloat(string propertyName, float value)
-    {
-        ChangeFloat(propertyName, 0, value, value, 0);
-    }
-
     public float GetFloat(int propertyID)
     {
         return _material.GetFloat(propertyID);
