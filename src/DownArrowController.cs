@@ -78,7 +78,7 @@ public class DownArrowController : MonoBehaviour
             _rt.anchoredPosition = new Vector2(0, endPosY1);
             _rt.localScale = endScale1;
             _cr.SetAlpha(endAlpha1);
-            while (t < phase2 && t > phase1)
+            while (t < phase2 && t >= phase1)
             {
                 float phaseLength1 = phase2 - phase1;
                 float t2 = (t - phase1) / phaseLength1;
@@ -91,7 +91,7 @@ public class DownArrowController : MonoBehaviour
                 yield return null;
             }
             _rt.anchoredPosition = new Vector2(0, endPosY2);
-            while (t < phase3 && t > phase2)
+            while (t < phase3 && t >= phase2)
             {
                 float phaseLength2 = phase3 - phase2;
                 float t3 = (t - phase2) / phaseLength2;

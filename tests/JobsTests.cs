@@ -128,9 +128,15 @@ public class JobsTests : System.IDisposable
         Assert.Equal(SceneController.GamePhase.Failed, _game.Phase);
         Assert.Empty(_game.BestScores);
 
+        var clock = System.Diagnostics.Stopwatch.StartNew();   // the failed screen's skip button runs on the wall clock
+        void RealWait(System.Func<bool> until) { while (!until()) { Play("wait 0.02"); System.Threading.Thread.Sleep(20); } }
+        RealWait(() => Clickable("FailedUI.skipResultAnimBtn"));
+        Play("click FailedUI.skipResultAnimBtn; wait 0.3");
         Play("click FailedUI.continueBtnUIPC; wait 3; press drawBowController; move 682 484; wait 1; release; wait 14");
         Assert.Equal(11, _game.Get<ArrowController>().CollidedLayer);
         Assert.Equal(SceneController.GamePhase.Failed, _game.Phase);
+        RealWait(() => clock.Elapsed.TotalSeconds > 5.5);   // past the first result's time to switch the skip off
+        Assert.True(Clickable("FailedUI.skipResultAnimBtn"));
     }
 
     [Fact]
@@ -143,6 +149,14 @@ public class JobsTests : System.IDisposable
         Play("wait 8");
         Assert.True(meter.HasDetected);
         Assert.Equal(SceneController.GamePhase.Failed, _game.Phase);
+
+        const System.Reflection.BindingFlags Own = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        var fade = (FadeController)typeof(FailedUIController).GetField("_failedFadeController", Own).GetValue(_game.Get<FailedUIController>());
+        var panel = (Image)typeof(FadeController).GetField("_fadePanel", Own).GetValue(fade);
+        Assert.Equal(1f, panel.canvasRenderer.GetAlpha());
+        Play("wait 4; click FailedUI.continueBtnUIPC; wait 3");   // the failed screen's dark panel is cleared for the next try
+        Assert.Equal(SceneController.GamePhase.Battle, _game.Phase);
+        Assert.Equal(0f, panel.canvasRenderer.GetAlpha());
     }
 
     [Fact]

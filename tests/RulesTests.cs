@@ -108,4 +108,65 @@ public class RulesTests
         formatter.Value = 0f;
         Assert.Equal(S(0), tmp.text);
     }
+
+    [Fact]
+    public void DownArrowStartingOnAPhaseBoundaryMovesOn()
+    {
+        var go = new GameObject("arrow", typeof(RectTransform));
+        go.AddComponent<CanvasRenderer>();
+        var arrow = go.AddComponent<DownArrowController>();
+        TestWorld.Set(arrow, "_offsetTime", 0.3333f);   // the second of three arrows, a third of the way in
+        Assert.True(System.Threading.Tasks.Task.Run(() => arrow.PlayAnim()).Wait(5000));
+        EngineLoop.Run(1f);
+        Assert.InRange(((RectTransform)go.transform).anchoredPosition.y, -436f, -420f);
+    }
+
+    [Fact]
+    public void RemainingManaSubtractsBothOfTwoOverlappingDrains()
+    {
+        var go = new GameObject("mana");
+        var mana = go.AddComponent<RemainingManaController>();
+        TestWorld.Set(mana, "_setNumberText", go.AddComponent<SetNumberText>());
+        mana.SetManaAmount(100);
+        mana.SubtractManaAmount(0f, 30, 1f);
+        EngineLoop.Run(0.5f);
+        mana.SubtractManaAmount(0f, 20, 1f);
+        EngineLoop.Run(1.2f);
+        Assert.Equal(50, mana.RemainingManaValue);
+    }
+
+    [Fact]
+    public void TransformTweenerCallsBackOnceAndTracksATweenChainedFromItsCallback()
+    {
+        var go = new GameObject("tweened");
+        var tweener = go.AddComponent<TransformTweener>();
+        int calls = 0;
+        tweener.SetPosition(new Vector3(1, 2, 3), onComplete: () => calls++);
+        Assert.Equal(1, calls);
+        Assert.Equal(new Vector3(1, 2, 3), go.transform.position);
+
+        var x = TransformTweener.TransformAxis.PositionX;
+        tweener.StartTween(x, 5f, 0.2f, 0f, -1, false, () => tweener.StartTween(x, 9f, 1f));
+        EngineLoop.Run(0.5f);
+        Assert.True(tweener.IsTweening(x));
+        tweener.StopAllTweens();
+        EngineLoop.Run(1f);
+        Assert.InRange(go.transform.position.x, 5.1f, 8.9f);
+    }
+
+    [Fact]
+    public void StretchOffsetSetAtOnceKeepsTheTopSideInverted()
+    {
+        var go = new GameObject("stretched", typeof(RectTransform));
+        var rt = (RectTransform)go.transform;
+        rt.anchorMin = Vector2.zero;
+        rt.anchorMax = Vector2.one;
+        var changer = go.AddComponent<UIStretchOffsetChanger>();
+        changer.ChangeOffset(UIStretchOffsetChanger.OffsetID.Top, 0f, 100f, 30f, 0.2f);
+        EngineLoop.Run(0.3f);
+        Assert.Equal(-30f, rt.offsetMax.y);
+        changer.ChangeOffset(UIStretchOffsetChanger.OffsetID.Top, 0f, 100f, 30f, 0f);
+        EngineLoop.Run(0.1f);
+        Assert.Equal(-30f, rt.offsetMax.y);
+    }
 }

@@ -100,8 +100,8 @@ public class TransformTweener : MonoBehaviour
         }
 
         setter(end);
-        onComplete?.Invoke();
         _activeCoroutines.Remove(key);
+        onComplete?.Invoke();
     }
 
     private float GetCurrentValue(TransformAxis trAxis)
@@ -231,11 +231,13 @@ public class TransformTweener : MonoBehaviour
     public void ResetAll(float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
     {
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         foreach (TransformAxis axis in System.Enum.GetValues(typeof(TransformAxis)))
         {
             ResetTransform(axis, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         }
+        hold?.Invoke();
     }
 
     public bool IsTweening(TransformAxis trAxis)
@@ -258,10 +260,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         StartTween(TransformAxis.PositionX, end.x, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.PositionY, end.y, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.PositionZ, end.z, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetPosition(float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -269,10 +273,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         ResetTransform(TransformAxis.PositionX, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.PositionY, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.PositionZ, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void SetLocalPosition(Vector3 end, float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -280,10 +286,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         StartTween(TransformAxis.LocalPositionX, end.x, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.LocalPositionY, end.y, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.LocalPositionZ, end.z, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetLocalPosition(float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -291,10 +299,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         ResetTransform(TransformAxis.LocalPositionX, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.LocalPositionY, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.LocalPositionZ, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void SetEulerAngles(Vector3 end, float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -302,10 +312,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         StartTween(TransformAxis.EulerAnglesX, end.x, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.EulerAnglesY, end.y, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.EulerAnglesZ, end.z, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetEulerAngles(float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -313,10 +325,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         ResetTransform(TransformAxis.EulerAnglesX, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.EulerAnglesY, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.EulerAnglesZ, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void SetLocalEulerAngles(Vector3 end, float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -324,10 +338,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         StartTween(TransformAxis.LocalEulerAnglesX, end.x, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.LocalEulerAnglesY, end.y, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.LocalEulerAnglesZ, end.z, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetLocalEulerAngles(float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -335,10 +351,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         ResetTransform(TransformAxis.LocalEulerAnglesX, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.LocalEulerAnglesY, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.LocalEulerAnglesZ, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void SetLocalScale(Vector3 end, float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -346,10 +364,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         StartTween(TransformAxis.LocalScaleX, end.x, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.LocalScaleY, end.y, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         StartTween(TransformAxis.LocalScaleZ, end.z, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetLocalScale(float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, System.Action onComplete = null)
@@ -357,10 +377,12 @@ public class TransformTweener : MonoBehaviour
         var watcher = default(TweenCompletionWatcher);
         if (onComplete != null)
             watcher = new TweenCompletionWatcher(onComplete);
+        var hold = watcher?.WrapCallback(); // 全軸を始めるまで完了を待たせる
 
         ResetTransform(TransformAxis.LocalScaleX, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.LocalScaleY, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
         ResetTransform(TransformAxis.LocalScaleZ, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 }
 

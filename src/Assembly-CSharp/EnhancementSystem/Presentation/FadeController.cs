@@ -143,7 +143,7 @@ public class FadeController : MonoBehaviour
         {
             // 最終値を代入
             _fadePanel.enabled = true;// フェード用の画像が有効化
-            this.GetComponent<CanvasRenderer>().SetAlpha(1f);// フェード用の画像の透明度を上げる
+            _fadePanel.gameObject.GetComponent<CanvasRenderer>().SetAlpha(1f);// フェード用の画像の透明度を上げる
         }
         else
         {
@@ -229,7 +229,7 @@ public class FadeController : MonoBehaviour
         {
             // 最終値を代入
             _fadePanel.enabled = false;// フェード用の画像が無効化
-            this.GetComponent<CanvasRenderer>().SetAlpha(0f);// フェード用の画像の透明度を下げる
+            _fadePanel.gameObject.GetComponent<CanvasRenderer>().SetAlpha(0f);// フェード用の画像の透明度を下げる
         }
         else
         {

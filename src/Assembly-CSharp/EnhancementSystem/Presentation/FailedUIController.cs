@@ -104,6 +104,8 @@ public class FailedUIController : MonoBehaviour
         _continueBtnUIPC.ChangeAlpha(btnDelay, 1.0f, btnDuration);
         SwitchBtnsInteract(btnDelay + 0.2f, true);
 
+        _skipBtnDisableCTS?.Cancel(); // 前回の無効化タイマーを止める
+        _skipBtnDisableCTS?.Dispose();
         _skipBtnDisableCTS = new CancellationTokenSource();
         _ = WaitForAsync(btnDelay, () => _skipResultAnimBtn.interactable = false, _skipBtnDisableCTS.Token);
 

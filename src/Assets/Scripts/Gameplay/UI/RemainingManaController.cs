@@ -17,6 +17,7 @@ public class RemainingManaController : MonoBehaviour
     [SerializeField] private SetNumberText _setNumberText;
 
     private Coroutine _textCoroutine;
+    private int _textTargetValue; // 実行中の減算の目標値
 
     private int _remainingManaValue;
     public int RemainingManaValue => _remainingManaValue;
@@ -48,6 +49,7 @@ public class RemainingManaController : MonoBehaviour
         {
             StopCoroutine(_textCoroutine);
             _textCoroutine = null;
+            value += _setNumberText.Value - _textTargetValue; // 実行中の減算の残りも引く
         }
 
         if (_remainingManaValue == 0)
@@ -69,6 +71,7 @@ public class RemainingManaController : MonoBehaviour
         }
         else
         {
+            _textTargetValue = Mathf.Max(_setNumberText.Value - value, 0);
             _textCoroutine = StartCoroutine(SubtractManaAmountCoroutine(delaySeconds, value, duration, curveIndex));
         }
     }

@@ -57,7 +57,7 @@ public class UIStretchOffsetChanger : MonoBehaviour
         if (delaySeconds <= 0 && duration <= 0)
         {
             StopNamedCoroutine(id);
-            SetValue(id, to);
+            SetValue(id, id is OffsetID.Right or OffsetID.Top ? -to : to); // 右側と上側は値を反転させる
         }
         else
         {
