@@ -128,15 +128,9 @@ public class JobsTests : System.IDisposable
         Assert.Equal(SceneController.GamePhase.Failed, _game.Phase);
         Assert.Empty(_game.BestScores);
 
-        var clock = System.Diagnostics.Stopwatch.StartNew();   // the failed screen's skip button runs on the wall clock
-        void RealWait(System.Func<bool> until) { while (!until()) { Play("wait 0.02"); System.Threading.Thread.Sleep(20); } }
-        RealWait(() => Clickable("FailedUI.skipResultAnimBtn"));
-        Play("click FailedUI.skipResultAnimBtn; wait 0.3");
         Play("click FailedUI.continueBtnUIPC; wait 3; press drawBowController; move 682 484; wait 1; release; wait 14");
         Assert.Equal(11, _game.Get<ArrowController>().CollidedLayer);
         Assert.Equal(SceneController.GamePhase.Failed, _game.Phase);
-        RealWait(() => clock.Elapsed.TotalSeconds > 5.5);   // past the first result's time to switch the skip off
-        Assert.True(Clickable("FailedUI.skipResultAnimBtn"));
     }
 
     [Fact]

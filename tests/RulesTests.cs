@@ -169,4 +169,17 @@ public class RulesTests
         EngineLoop.Run(0.1f);
         Assert.Equal(-30f, rt.offsetMax.y);
     }
+
+    [Fact]
+    public void FadeControllerDarkensItsOwnPanelAtOnce()
+    {
+        EngineLoop.BeginSceneBuild();
+        var fade = new GameObject("fade").AddComponent<FadeController>();
+        var panel = new GameObject("panel", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+        TestWorld.Set(fade, "_fadePanel", panel);
+        EngineLoop.EndSceneBuild();
+        fade.FadeOut(0f, 0f);
+        Assert.True(panel.enabled);
+        Assert.Equal(1f, panel.canvasRenderer.GetAlpha());
+    }
 }
