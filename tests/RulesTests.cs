@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
 using Xunit;
 
 // The rules of the first commit's own parts that the jobs rest on, run through the stand-in's player loop.
@@ -107,5 +109,28 @@ public class RulesTests
         Assert.Equal(S(0) + "<size=50%><voffset=-0.4em>" + S(10) + S(0) + S(5) + "</voffset></size>", tmp.text);
         formatter.Value = 0f;
         Assert.Equal(S(0), tmp.text);
+    }
+
+    [Fact]
+    public void ToggleButtonClosedMidAnimationEndsInItsNewStateAndTakesClicksAgain()
+    {
+        EngineLoop.BeginSceneBuild();
+        var go = new GameObject("toggle", typeof(RectTransform));
+        var toggle = go.AddComponent<ToggleButton>();
+        var fill = new GameObject("fill", typeof(RectTransform)).AddComponent<Image>();
+        var handle = new GameObject("handle", typeof(RectTransform)).GetComponent<RectTransform>();
+        TestWorld.Set(toggle, "_fillImage", fill);
+        TestWorld.Set(toggle, "_handleRT", handle);
+        EngineLoop.EndSceneBuild();
+
+        toggle.OnPointerClick(new PointerEventData(null));
+        EngineLoop.Run(0.05f);
+        go.SetActive(false);   // the panel closes while the toggle animates
+        go.SetActive(true);
+        Assert.True(toggle.IsInteractable());
+        Assert.Equal(1f, fill.fillAmount);
+        Assert.Equal(1f, handle.anchorMin.x);
+        toggle.OnPointerClick(new PointerEventData(null));
+        Assert.Equal(ToggleButton.State.Off, toggle.CurrentState);
     }
 }

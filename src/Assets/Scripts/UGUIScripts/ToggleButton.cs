@@ -41,6 +41,8 @@ public class ToggleButton : Button
 	{
 		// Ignore Clicking While Animation Executing
 		if (_toggleChangeCoroutine != null) return;		
+		// Ignore Clicks The Base Handler Skips (Not Left Button, Not Interactable)
+		if (eventData.button != PointerEventData.InputButton.Left || !IsInteractable()) return;
 
 		_currentState = _currentState == State.On ? State.Off : State.On;
 		base.OnPointerClick(eventData);
@@ -50,6 +52,7 @@ public class ToggleButton : Button
 
 	private void ChangeToggleValues(State state)
 	{
+		if (_toggleChangeCoroutine != null) StopCoroutine(_toggleChangeCoroutine);
 		_toggleChangeCoroutine = StartCoroutine(ChangeToggleValuesCoroutine(state, _toggleDuration));
 	}
 
@@ -83,6 +86,21 @@ public class ToggleButton : Button
 
 		_handleRT.anchorMin = new Vector2(nextValue, 0f);
 		_handleRT.anchorMax = new Vector2(nextValue, 1f);
+
+		interactable = true;
+		_toggleChangeCoroutine = null;
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		if (_toggleChangeCoroutine == null) return;
+
+		// Animation Stopped By Deactivation: Finish It At Once
+		_fillImage.fillAmount = _currentState == State.On ? _fillMax : _fillMin;
+		float handleAnchorX = _currentState == State.On ? 1f : 0f;
+		_handleRT.anchorMin = new Vector2(handleAnchorX, 0f);
+		_handleRT.anchorMax = new Vector2(handleAnchorX, 1f);
 
 		interactable = true;
 		_toggleChangeCoroutine = null;
