@@ -33,7 +33,7 @@ public class DetectionMeterController : MonoBehaviour
 
     private bool _hasDetected, _hasSetOnEmpty, _hasSetOnDrawStart, _hasSetOnChargeStart, _hasSetOnSearch, _hasSetOnLost, _hasSetOnChargeCancel;
     private float _detectionSpeed, _pingpongTime;
-    private Coroutine _detectionSpeedCoroutine, _detectionAmountCoroutine;
+    private Coroutine _detectionSpeedCoroutine, _detectionAmountCoroutine, _chargeCancelCoroutine;
     private RectTransform _questionRT;
 
     private void Awake()
@@ -71,6 +71,7 @@ public class DetectionMeterController : MonoBehaviour
         {
             if (!_hasSetOnDrawStart)
             {
+                if (_chargeCancelCoroutine != null) StopCoroutine(_chargeCancelCoroutine);
                 AppearParticle();
                 _hasSetOnChargeCancel = false;
                 _hasSetOnDrawStart = true;
@@ -160,7 +161,7 @@ public class DetectionMeterController : MonoBehaviour
             {
                 StopParticleMovement();
                 float speedfact = Mathf.Lerp(0f, -3f, GetMeterValue());
-                StartCoroutine(DelayCoroutine(0.8f, ()=>
+                _chargeCancelCoroutine = StartCoroutine(DelayCoroutine(0.8f, ()=>
                 {
                     ChangeParticleMovement(speedfact, -1f);
                 }));
@@ -386,6 +387,7 @@ public class DetectionMeterController : MonoBehaviour
         _hasSetOnSearch = false;
         _hasSetOnLost = false;
         _hasSetOnChargeCancel = false;
+        if (_chargeCancelCoroutine != null) StopCoroutine(_chargeCancelCoroutine);
         
         _detectionSpeed = _detectionMeterSpeedLv0;
         _detectionMeterImg.fillAmount = 0f;

@@ -1222,6 +1222,10 @@ public class UIParamChanger : MonoBehaviour
             // コルーチンを使わず、即座に設定して終わる
             Color startColor = _img.color;
 
+            // スクリーン色のアルファをRGBに掛け合わせ、アルファは1にする
+            screenColor *= screenColor.a;
+            screenColor.a = 1f;
+
             // スクリーン計算（１から(１－ｂ)＊(１－ｓ))　注：いずれの値も「０ ＝＞ 暗い」、「１ ＝＞ 明るい」)
             // ~ （baseColor[128（50%）] = 0.5） / screenColor[191（75%）] = 0.75
             // (1.0 [ベース色] - 0.5) * (1.0 - 0.75) = 0.125

@@ -27,6 +27,12 @@ public class UIBlurChanger : MonoBehaviour
         _originalColor = _blurImage.color;
     }
 
+    private void OnDestroy()
+    {
+        // 複製したマテリアルは自分で破棄する
+        Destroy(_blurMaterial);
+    }
+
     /// <summary>
     /// ブラーを即座に消す
     /// </summary>

@@ -29,7 +29,7 @@ public class GradientEffectController : MonoBehaviour
     public void ShowGradient(float delaySeconds, float amount, float duration = 0f,int curveIndex = -1, bool ignoreTimescale = false)
     {
         amount = Mathf.Clamp01(amount);
-        _gradientContainerCGC.ChangeAlpha(delaySeconds,1f,duration, -1, false);
+        _gradientContainerCGC.ChangeAlpha(delaySeconds,1f,duration, -1, ignoreTimescale);
         _topBlackGradientUIPC.ChangeAnchor(UIAnchorChanger.AnchorID.MinY, delaySeconds, 1f, 1-amount, duration, curveIndex, ignoreTimescale);
         _bottomBlackGradientUIPC.ChangeAnchor(UIAnchorChanger.AnchorID.MaxY, delaySeconds, 0f, amount, duration, curveIndex, ignoreTimescale);
     }
@@ -43,7 +43,7 @@ public class GradientEffectController : MonoBehaviour
     /// <param name="ignoreTimescale">timescaleの影響を無視するフラグ</param>
     public void HideGradient(float delaySeconds = 0, float duration = 0, int curveIndex = -1,bool ignoreTimescale = false)
     {
-        _gradientContainerCGC.ChangeAlpha(delaySeconds, 0f, duration, -1, false);
+        _gradientContainerCGC.ChangeAlpha(delaySeconds, 0f, duration, -1, ignoreTimescale);
         RectTransform topRT = _topBlackGradientUIPC.GetComponent<RectTransform>();
         RectTransform bottomRT = _bottomBlackGradientUIPC.GetComponent<RectTransform>();
         float topVal = topRT.anchorMin.y;

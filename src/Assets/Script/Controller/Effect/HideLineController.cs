@@ -35,6 +35,7 @@ public class HideLineController : MonoBehaviour
         _uipc.ChangeColor(0, _darkColor);
         float _currentX = transform.parent.GetComponent<RectTransform>().rect.size.x;
         _hideLineRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 0f);
+        _currentVelocity = 0f;
         ScaleHideLine(delaySeconds, _currentX, smoothTime);
     }
 

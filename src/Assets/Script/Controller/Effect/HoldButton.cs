@@ -140,6 +140,7 @@ public class HoldButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 
         // タイマーをリセットし、ホールドを開始する
         _holdTimer = 0f;
+        _hasHoldTimeElapsed = false;
         _isHolding = true;
     }
 
