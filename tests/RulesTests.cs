@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
 using Xunit;
 
 // The rules of the first commit's own parts that the jobs rest on, run through the stand-in's player loop.
@@ -181,5 +183,28 @@ public class RulesTests
         fade.FadeOut(0f, 0f);
         Assert.True(panel.enabled);
         Assert.Equal(1f, panel.canvasRenderer.GetAlpha());
+    }
+
+    [Fact]
+    public void ToggleButtonClosedMidAnimationEndsInItsNewStateAndTakesClicksAgain()
+    {
+        EngineLoop.BeginSceneBuild();
+        var go = new GameObject("toggle", typeof(RectTransform));
+        var toggle = go.AddComponent<ToggleButton>();
+        var fill = new GameObject("fill", typeof(RectTransform)).AddComponent<Image>();
+        var handle = new GameObject("handle", typeof(RectTransform)).GetComponent<RectTransform>();
+        TestWorld.Set(toggle, "_fillImage", fill);
+        TestWorld.Set(toggle, "_handleRT", handle);
+        EngineLoop.EndSceneBuild();
+
+        toggle.OnPointerClick(new PointerEventData(null));
+        EngineLoop.Run(0.05f);
+        go.SetActive(false);   // the panel closes while the toggle animates
+        go.SetActive(true);
+        Assert.True(toggle.IsInteractable());
+        Assert.Equal(1f, fill.fillAmount);
+        Assert.Equal(1f, handle.anchorMin.x);
+        toggle.OnPointerClick(new PointerEventData(null));
+        Assert.Equal(ToggleButton.State.Off, toggle.CurrentState);
     }
 }
