@@ -10,13 +10,13 @@ public class SortingChanger : MonoBehaviour
     public string LayerName
     {
         get => _layerName;
-        set => GetComponent<MeshRenderer>().sortingLayerName = value;
+        set => GetComponent<MeshRenderer>().sortingLayerName = _layerName = value;
     }
 
     public int OrderInLayer
     {
         get => _orderInLayer;
-        set => GetComponent<MeshRenderer>().sortingOrder = value;
+        set => GetComponent<MeshRenderer>().sortingOrder = _orderInLayer = value;
     }
 
     private void Awake()

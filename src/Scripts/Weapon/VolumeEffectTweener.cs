@@ -111,8 +111,8 @@ public class VolumeEffectTweener<T> where T : VolumeComponent
         }
 
         setter(end);
-        onComplete?.Invoke();
         _activeCoroutines.Remove(key);
+        onComplete?.Invoke();
     }
     public void StartSinglePropertyTween<TParam>(Expression<Func<T, TParam>> propertySelector, float endValue, float duration = 0f, float delay = 0f, int curveIndex = -1, bool ignoreTimeScale = false, Action onComplete = null)
     where TParam : VolumeParameter<float>

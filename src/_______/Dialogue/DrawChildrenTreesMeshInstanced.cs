@@ -23,6 +23,10 @@ public class DrawChildrenTreesMeshInstanced : MonoBehaviour {
         SetChildTransform();
     }
 
+    private void OnDisable() {
+        DestroyImmediate(_materials[1]);
+    }
+
     private void Update() {
         if (_materials == null || _matrices == null) return;
 

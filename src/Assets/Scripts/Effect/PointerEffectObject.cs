@@ -30,6 +30,11 @@ public class PointerEffectObject : MonoBehaviour
         _image.material = _newMaterial;
     }
 
+    private void OnDestroy()
+    {
+        Destroy(_newMaterial);
+    }
+
     private void Update()
     {
         if (_countTime < 1f)

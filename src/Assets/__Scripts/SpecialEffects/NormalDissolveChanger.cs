@@ -19,6 +19,7 @@ public class NormalDissolveChanger : MonoBehaviour
     private NormalDissolve _nDissolve;
 
     private Coroutine _amountCoroutine;
+    private Coroutine _pingPongCoroutine;
     private Coroutine _colorCoroutine;
 
     private void Awake()
@@ -32,6 +33,11 @@ public class NormalDissolveChanger : MonoBehaviour
         {
             StopCoroutine(_amountCoroutine);
             _amountCoroutine = null;
+        }
+        if (_pingPongCoroutine != null)
+        {
+            StopCoroutine(_pingPongCoroutine);
+            _pingPongCoroutine = null;
         }
 
         if (delaySeconds <= 0 && duration <= 0)
@@ -94,10 +100,10 @@ public class NormalDissolveChanger : MonoBehaviour
         _nDissolve.DissolveAmount = targetAmount;
         _nDissolve.SetMaterialDirty();
         
+        _amountCoroutine = null;
+
         // コールバック
         onComplete?.Invoke();
-
-        _amountCoroutine = null;
     }
 
     public void StartPingPongDissolve(float startDelay, float intervalDelay, float start, float target, float duration, int curveIndex = -1)
@@ -107,13 +113,18 @@ public class NormalDissolveChanger : MonoBehaviour
             StopCoroutine(_amountCoroutine);
             _amountCoroutine = null;
         }
+        if (_pingPongCoroutine != null)
+        {
+            StopCoroutine(_pingPongCoroutine);
+            _pingPongCoroutine = null;
+        }
 
         if (duration <= 0)
         {
             return;
         }
         
-        _amountCoroutine = StartCoroutine(PingPongDissolveCoroutine(startDelay, intervalDelay, start, target, duration, curveIndex));
+        _pingPongCoroutine = StartCoroutine(PingPongDissolveCoroutine(startDelay, intervalDelay, start, target, duration, curveIndex));
     }
 
     private IEnumerator PingPongDissolveCoroutine(float startDelay, float intervalDelay, float start, float target, float duration, int curveIndex = -1, bool ignoreTimescale = false)

@@ -28,7 +28,7 @@ public class ParticleMaterialChanger : MonoBehaviour
         //Ex：単にSharedMat.SetProperty()するだけだと全く別のパーティクルにも影響してしまうため、
         //同一のmaterialを持つパーティクルだけに影響を与えるように調整する。
         //そのため、Instance（Material（SharedMat））を生成してそこに値等を代入している。
-        if (runtimeInstance == null || runtimeInstance.shader != sharedMat.shader)
+        if (runtimeInstance == null || runtimeInstance != sharedMat)
         {
             runtimeInstance = new Material(sharedMat);
             string originalName = sharedMat.name.Split(" (Instance)")[0];

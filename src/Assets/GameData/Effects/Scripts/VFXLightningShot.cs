@@ -64,6 +64,7 @@ public class VFXLightningShot : MonoBehaviour
 
     private float _initialLightIntensity;
     private float _lightIntensityCopy;
+    private bool _hasInitialLight;
     private float _currentPLIntensityVelocity;
 
     private void OnEnable()
@@ -81,7 +82,11 @@ public class VFXLightningShot : MonoBehaviour
         _pointLight.enabled = false;
         _canDecrease = false;
         
-        _initialLightIntensity = _pointLight.intensity;
+        if (!_hasInitialLight)
+        {
+            _initialLightIntensity = _pointLight.intensity;
+            _hasInitialLight = true;
+        }
         _lightIntensityCopy = _initialLightIntensity;
     }
 

@@ -116,9 +116,9 @@ public class VFXParamChanger : MonoBehaviour
         }
 
         _vfx.SetFloat(propertyID, target);
-        onComplete?.Invoke();
         _coroutineDic[propertyID] = null;
         _coroutineDic.Remove(propertyID);
+        onComplete?.Invoke();
     }
     #endregion
 
@@ -134,7 +134,7 @@ public class VFXParamChanger : MonoBehaviour
             _coroutineDic.Remove(propertyID);
         }
 
-        if (duration <= 0)
+        if (delaySeconds <= 0 && duration <= 0)
         {
             _vfx.SetFloat(propertyID, baseValue * curve.Evaluate(1));
             onComplete?.Invoke();
@@ -171,9 +171,9 @@ public class VFXParamChanger : MonoBehaviour
         }
 
         _vfx.SetFloat(propertyID, baseValue * _curves[curveIndex].Evaluate(1));
-        onComplete?.Invoke();
         _coroutineDic[propertyID] = null;
         _coroutineDic.Remove(propertyID);
+        onComplete?.Invoke();
     }
     #endregion
 
@@ -231,9 +231,9 @@ public class VFXParamChanger : MonoBehaviour
         }
 
         _vfx.SetVector3(propertyID, target);
-        onComplete?.Invoke();
         _coroutineDic[propertyID] = null;
         _coroutineDic.Remove(propertyID);
+        onComplete?.Invoke();
     }
     #endregion
 

@@ -67,11 +67,13 @@ public class VFXWindShot : MonoBehaviour
     private float _initialLightIntensity;
     private float _lightIntensityCopy;
     private float _initialLightRange;
+    private bool _hasInitialLight;
     private float _currentAlphaVelocity = 0;
     private float _currentPLIntensityVelocity = 0;
     private float _currentPLRangeVelocity = 0;
     private void OnEnable()
     {
+        _trailTrList.Clear();
         foreach (var i in _trails)
         {
             var trTr = i.GetComponent<Transform>();
@@ -88,9 +90,13 @@ public class VFXWindShot : MonoBehaviour
         _distortionMR.enabled = false;
         _pointLight.enabled = false;
         _canDecrease = false;
-        _initialLightIntensity = _pointLight.intensity;
+        if (!_hasInitialLight)
+        {
+            _initialLightIntensity = _pointLight.intensity;
+            _initialLightRange = _pointLight.range;
+            _hasInitialLight = true;
+        }
         _lightIntensityCopy = _initialLightIntensity;
-        _initialLightRange = _pointLight.range;
     }
     private void Update()
     {

@@ -39,6 +39,11 @@ public class ShaderPropertyChanger : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        Destroy(_material);
+    }
+
     #region Shader Property
 
     public void SetFloat(int propertyID, float value)

@@ -99,6 +99,7 @@ public class VFXFireShot : MonoBehaviour
     private float _initialLightIntensity; // 初期状態のポイントライトの明るさ
     private float _lightIntensityCopy; // ポイントライトの明るさの仮置き
     private float _initialLightRange; // ポイントライトの初期射程
+    private bool _hasInitialValues; // 上記の初期値を取得済みかどうか
 
     private float _currentVelVelocity;
     private float _currentLifeVelocity;
@@ -124,10 +125,14 @@ public class VFXFireShot : MonoBehaviour
         _pointLight.enabled = false; // 最初はポイントライト（輝き）を見せないように
         _canDecrease = false;
         _visualEffect.SetBool(_canDecreaseID, false); // VFXGraph操作。最初は減衰できないよう
-        _initialSparkGravity = _visualEffect.GetFloat(_sparkGravityID);
-        _initialLightIntensity = _pointLight.intensity;
+        if (!_hasInitialValues)
+        {
+            _initialSparkGravity = _visualEffect.GetFloat(_sparkGravityID);
+            _initialLightIntensity = _pointLight.intensity;
+            _initialLightRange = _pointLight.range;
+            _hasInitialValues = true;
+        }
         _lightIntensityCopy = _initialLightIntensity;
-        _initialLightRange = _pointLight.range;
     }
 
     private void Start()
@@ -262,7 +267,9 @@ public class VFXFireShot : MonoBehaviour
 
                 _trail1.time = 0.004f;
                 _trail2.time = 0.008f;
-                _trail1.widthCurve.keys[0].value = 1f;
+                Keyframe[] widthKeys = _trail1.widthCurve.keys;
+                widthKeys[0].value = 1f;
+                _trail1.widthCurve = new AnimationCurve(widthKeys);
                 _trail1.widthMultiplier = 0.1f;
                 _trail2.widthMultiplier = 0.1f;
 
@@ -308,7 +315,7 @@ public class VFXFireShot : MonoBehaviour
                 _outsideBlazeTr.localPosition = new Vector3(0, 0, 0.33f);
                 _outsideBlazeTr.localScale = new Vector3(0.3f, 0.3f, 0.55f);
                 _outsideBlazeSPC.SetFloat(_alphaID, 1f);
-                _insideBlazeSPC.SetFloat(_fresnalPowerID, 1.8f);
+                _outsideBlazeSPC.SetFloat(_fresnalPowerID, 1.8f);
 
                 _insideBlazeMR.enabled = true;
                 _insideBlazeTr.localPosition = new Vector3(0, 0, 0.33f);
@@ -352,7 +359,7 @@ public class VFXFireShot : MonoBehaviour
                 _outsideBlazeTr.localPosition = new Vector3(0, 0, 0.33f);
                 _outsideBlazeTr.localScale = new Vector3(1.5f, 1.5f, 1f);
                 _outsideBlazeSPC.SetFloat(_alphaID, 1f);
-                _insideBlazeSPC.SetFloat(_fresnalPowerID, 1.8f);
+                _outsideBlazeSPC.SetFloat(_fresnalPowerID, 1.8f);
 
                 _insideBlazeMR.enabled = true;
                 _insideBlazeTr.localPosition = new Vector3(0, 0, 0.33f);
