@@ -108,4 +108,107 @@ public class RulesTests
         formatter.Value = 0f;
         Assert.Equal(S(0), tmp.text);
     }
+
+    [Fact]
+    public void ParticleMaterialChangerFollowsANewMaterialWithTheSameShader()
+    {
+        var go = new GameObject("particles");
+        go.AddComponent<ParticleSystem>();
+        var psr = go.AddComponent<ParticleSystemRenderer>();
+        var changer = go.AddComponent<ParticleMaterialChanger>();
+        psr.sharedMaterial = new Material { name = "Sparks" };
+        changer.ApplyMaterialChanges();
+        psr.sharedMaterial = new Material { name = "Embers" };   // another material, the same shader
+        changer.newAlbedoColor = Color.green;
+        changer.ApplyMaterialChanges();
+        Assert.Equal("Embers (Instance)", psr.sharedMaterial.name);
+        Assert.Equal(Color.green, psr.sharedMaterial.GetColor("_Color"));
+    }
+
+    [Fact]
+    public void VFXParamChangerStopsATweenThatACompletionCallbackStartedOnTheSameProperty()
+    {
+        var go = new GameObject("vfx");
+        var vfx = go.AddComponent<UnityEngine.VFX.VisualEffect>();
+        var changer = go.AddComponent<VFXParamChanger>();
+        // each tween, once done, starts a slow one back on the same property; a later change must replace it
+        changer.ChangeParam("Alpha", 0f, 0f, 1f, 0.2f, -1, false, () => changer.ChangeParam("Alpha", 0f, 1f, 0f, 1f));
+        changer.MultiplyParamAndCurve("Size", 0f, 2f, 0.2f, 0, false, () => changer.ChangeParam("Size", 0f, 2f, 0f, 1f));
+        changer.ChangeVetor3("Axis", 0f, Vector3.zero, Vector3.one, 0.2f, -1, false, () => changer.ChangeVetor3("Axis", 0f, Vector3.one, Vector3.zero, 1f));
+        EngineLoop.Run(0.5f);
+        changer.SetFloat("Alpha", 0.7f);
+        changer.SetFloat("Size", 0.7f);
+        changer.SetVector3("Axis", Vector3.up);
+        EngineLoop.Run(1f);
+        Assert.Equal(0.7f, vfx.GetFloat("Alpha"));
+        Assert.Equal(0.7f, vfx.GetFloat("Size"));
+        Assert.Equal(Vector3.up, vfx.GetVector3("Axis"));
+    }
+
+    [Fact]
+    public void VolumeEffectTweenerStopsATweenThatACompletionCallbackStartedOnTheSameKey()
+    {
+        var runner = new GameObject("runner").AddComponent<TransformTweener>();
+        var blur = new MotionBlur();
+        var tweener = new VolumeEffectTweener<MotionBlur>(blur, runner, new List<AnimationCurve>());
+        tweener.StartSinglePropertyTween(mb => mb.intensity, 1f, 0.2f, 0f, -1, false,
+            () => tweener.StartSinglePropertyTween(mb => mb.intensity, 0f, 1f));   // a slow fade back
+        EngineLoop.Run(0.5f);
+        tweener.StartSinglePropertyTween(mb => mb.intensity, 0.5f);
+        EngineLoop.Run(1f);
+        Assert.Equal(0.5f, blur.intensity.value, 3);
+    }
+
+    [Fact]
+    public void NormalDissolveChangerStopsARunningPingPongOrChainedChangeForANewChange()
+    {
+        var go = new GameObject("text", typeof(RectTransform));
+        go.AddComponent<CanvasRenderer>();
+        go.AddComponent<UnityEngine.UI.Image>();
+        var dissolve = go.AddComponent<NormalDissolve>();
+        var changer = go.AddComponent<NormalDissolveChanger>();
+        changer.StartPingPongDissolve(0f, 0f, 0f, 1f, 0.5f);
+        EngineLoop.Run(0.75f);
+        changer.ChangeDissolveAmount(0f, 0.3f);
+        EngineLoop.Run(2f);
+        Assert.Equal(0.3f, dissolve.DissolveAmount);
+
+        // a change that, once done, starts a slow one back is stopped by the next change too
+        changer.ChangeDissolveAmount(0f, 1f, 0.2f, -1, () => changer.ChangeDissolveAmount(0f, 0f, 1f));
+        EngineLoop.Run(0.5f);
+        changer.ChangeDissolveAmount(0f, 0.6f);
+        EngineLoop.Run(1f);
+        Assert.Equal(0.6f, dissolve.DissolveAmount);
+    }
+
+    [Fact]
+    public void WindShotKeepsItsFirstLightWhenEnabledAgain()
+    {
+        EngineLoop.BeginSceneBuild();
+        var go = new GameObject("wind");
+        var shot = go.AddComponent<VFXWindShot>();
+        var light = new GameObject("light").AddComponent<Light>();
+        light.intensity = 2f;
+        TestWorld.Set(shot, "_pointLight", light);
+        TestWorld.Set(shot, "_visualEffect", new GameObject("vfx").AddComponent<UnityEngine.VFX.VisualEffect>());
+        var aura = new GameObject("aura");
+        aura.AddComponent<MeshRenderer>();
+        aura.AddComponent<ShaderPropertyChanger>();
+        TestWorld.Set(shot, "_frictionAuraController", aura.AddComponent<FrictionAuraController>());
+        foreach (var part in new[] { "_tornado", "_cyclone", "_distortion" })
+        {
+            var mr = new GameObject(part).AddComponent<MeshRenderer>();
+            TestWorld.Set(shot, part + "MR", mr);
+            TestWorld.Set(shot, part + "SPC", mr.gameObject.AddComponent<ShaderPropertyChanger>());
+        }
+        EngineLoop.EndSceneBuild();
+
+        shot.SetSkillLv(0);   // a quarter of the light
+        go.SetActive(false);
+        go.SetActive(true);
+        shot.ResetAtBattlePhaseStart();
+        Assert.Equal(2f, light.intensity);
+        shot.SetSkillLv(0);
+        Assert.Equal(0.5f, light.intensity);
+    }
 }
