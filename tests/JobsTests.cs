@@ -38,7 +38,8 @@ public class JobsTests : System.IDisposable
     {
         Play("wait 10.5; click startButton; wait 5");
         Assert.Equal(SceneController.GamePhase.Prologue, _game.Phase);
-        Play("wait 30");
+        Assert.Contains("ambienceAudioClip at 0.", Play("wait 19; show"));   // the rain fades out with the swirl, before the battle music
+        Play("wait 11");
         Assert.Equal(SceneController.GamePhase.Battle, _game.Phase);
         Assert.Equal(100, _game.Mana);
     }
@@ -68,6 +69,7 @@ public class JobsTests : System.IDisposable
     public void HoldingTheDrawnBowRaisesTheLevelAndSpendsTheSkillsCost()
     {
         Play(ToBattle + "; press drawBowController; move 330 300; wait 1");
+        Assert.Contains("drawChargeLv0AudioClip at 1.00", Play("show"));
         var costs = _game.Get<CostCourseController>();
         Assert.Equal(0, Level);
         Assert.InRange(_game.Mana, 100 - costs.GetLevelCost(0, 0) + 1, 99);

@@ -108,4 +108,32 @@ public class RulesTests
         formatter.Value = 0f;
         Assert.Equal(S(0), tmp.text);
     }
+
+    [Fact]
+    public void SoundControllerFadesTheCurrentSoundOutToAStopAndInAgain()
+    {
+        EngineLoop.BeginSceneBuild();
+        var go = new GameObject("sound");
+        var sound = go.AddComponent<SoundController>();
+        AudioSource Source() => go.AddComponent<AudioSource>();
+        var sources = new[] { Source(), Source() };
+        TestWorld.Set(sound, "_soundAudioSources", sources);
+        TestWorld.Set(sound, "_bgmAudioSources", new[] { Source(), Source() });
+        foreach (var f in new[] { "_subBGMAudioSource", "_uiAudioSource", "_uiOneShotAudioSource", "_arrowSFXSource", "_audioSettingAudioSource" }) TestWorld.Set(sound, f, Source());
+        EngineLoop.EndSceneBuild();
+        var clip = new AudioClip("loop", 3f);
+
+        sound.PlaySound(clip, 0f, 0f, 1f, true);
+        sound.FadeOutCurrentSound(0f, 0f);   // no length: stops at once
+        Assert.False(sources[0].isPlaying);
+
+        sound.PlaySound(clip, 0f, 0f, 1f, true);
+        sound.FadeOutCurrentSound(0f, 0.2f);
+        EngineLoop.Run(0.5f);
+        Assert.False(sources[0].isPlaying);
+        sound.FadeInCurrentSound(1f, 0.2f);   // the stopped sound plays again
+        EngineLoop.Run(0.5f);
+        Assert.True(sources[0].isPlaying);
+        Assert.Equal(1f, sources[0].volume);
+    }
 }

@@ -73,7 +73,7 @@ public class TimeManager : MonoBehaviour
                 2 => _slowMotionTime,// wind
                 _ => throw new System.ArgumentOutOfRangeException()
             };
-            if (_elapsedSlowTime > targetTime)
+            if (_elapsedSlowTime > targetTime && _setNormalTimeCoroutine == null)
             {
                 // スロー終了
                 SetNormalTime();

@@ -356,6 +356,12 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
+        if (_bgmFadeCoroutines[2] != null)
+        {
+            StopCoroutine(_bgmFadeCoroutines[2]);
+            _bgmFadeCoroutines[2] = null;
+        }
+
         _subBGMAudioSource.loop = enableLoop;
 
         // duration > 0 ‚Ìê‡‚ÍAƒ{ƒŠƒ…[ƒ€‚ð 0 ‚É‚·‚é
@@ -730,7 +736,7 @@ public class SoundController : MonoBehaviour
         yield return new WaitForSeconds(0.7f);
 
         // ‰J“úŒø‰Ê‰¹‚Ìƒtƒ@ƒCƒ“ƒAƒEƒg
-        StopBGM(0, 2f);
+        StopBGM(_currentBGMIndex, 2f);
 
         // —¢‘Ö‰¹†
         PlaySubBGM(_swirlAudioClip, 1f, 0f, false);
@@ -1189,7 +1195,7 @@ public class SoundController : MonoBehaviour
         float fadeInDuration = 0.4f;
         float fadeOutDuration = 1f;
 
-        PlaySound(clip, fadeOutDuration, fadeInDuration, volume, true, true);
+        PlaySound(clip, fadeInDuration, fadeOutDuration, volume, true, true);
     }
 
     /// <summary>
@@ -1206,10 +1212,10 @@ public class SoundController : MonoBehaviour
         };
         float fadeInDuration = 0.4f;
 
-        // ‰¹‚ÌƒtƒF[ƒhƒCƒ“’·‚³‚ðƒŒƒxƒ‹‚²‚Æ‚É•ÏŽw‚·‚é
+        // ‰¹‚ÌƒtƒF[ƒhƒAƒEƒg’·‚³‚ðƒŒƒxƒ‹‚²‚Æ‚É•ÏŽw‚·‚é
         float fadeOutDuration = playerLv == 0 ? 5 : fadeInDuration;
 
-        PlaySound(clip, fadeOutDuration, fadeInDuration, volume, true, true);
+        PlaySound(clip, fadeInDuration, fadeOutDuration, volume, true, true);
     }
 
     /// <summary>
@@ -1478,6 +1484,7 @@ public class SoundController : MonoBehaviour
 
         if (duration > 0f)
         {
+            if (!_soundAudioSources[_currentSoundIndex].isPlaying) _soundAudioSources[_currentSoundIndex].Play();
             _soundFadeCoroutines[_currentSoundIndex] = StartCoroutine(FadeInSound(_currentSoundIndex, volume, duration));
         }
         else
@@ -1511,7 +1518,7 @@ public class SoundController : MonoBehaviour
         else
         {
             _soundAudioSources[_currentSoundIndex].volume = volume;
-            _soundAudioSources[_currentSoundIndex].Play();
+            if (volume == 0f) _soundAudioSources[_currentSoundIndex].Stop();
         }
 
         return true;
