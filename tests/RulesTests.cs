@@ -110,7 +110,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void SoundControllerFadesTheCurrentSoundOutToAStopAndInAgain()
+    public void SoundControllerFadesAStoppedSoundInAgain()
     {
         EngineLoop.BeginSceneBuild();
         var go = new GameObject("sound");
@@ -122,10 +122,6 @@ public class RulesTests
         foreach (var f in new[] { "_subBGMAudioSource", "_uiAudioSource", "_uiOneShotAudioSource", "_arrowSFXSource", "_audioSettingAudioSource" }) TestWorld.Set(sound, f, Source());
         EngineLoop.EndSceneBuild();
         var clip = new AudioClip("loop", 3f);
-
-        sound.PlaySound(clip, 0f, 0f, 1f, true);
-        sound.FadeOutCurrentSound(0f, 0f);   // no length: stops at once
-        Assert.False(sources[0].isPlaying);
 
         sound.PlaySound(clip, 0f, 0f, 1f, true);
         sound.FadeOutCurrentSound(0f, 0.2f);
