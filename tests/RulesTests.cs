@@ -108,4 +108,29 @@ public class RulesTests
         formatter.Value = 0f;
         Assert.Equal(S(0), tmp.text);
     }
+
+    [Fact]
+    public void WindCourseAimedAtTheGroundBendsThroughItsRelaysToTheAimedPoint()
+    {
+        var off = new GameObject("inactive"); off.SetActive(false);   // the bow's Awake needs the whole scene; only its aim is read
+        var draw = new GameObject("bow").AddComponent<DrawBowController>();
+        draw.transform.SetParent(off.transform, false);
+        var creator = off.AddComponent<ArrowCourseCreator>();
+        var container = new GameObject("spline").AddComponent<UnityEngine.Splines.SplineContainer>();
+        var start = new GameObject("start").transform;
+        start.position = new Vector3(0f, 59.6f, 0f);
+        TestWorld.Set(creator, "_splineContainer", container);
+        TestWorld.Set(creator, "_drawBowController", draw);
+        TestWorld.Set(creator, "_arrowStartObjTr", start);
+        foreach (var (n, x, z) in new[] { ("A", -500f, -500f), ("B", 500f, -500f), ("C", 500f, 500f), ("D", -500f, 500f) })
+            TestWorld.Set(creator, "_windSecondRelayPoint" + n, new Vector3(x, 0f, z));
+        TestWorld.Set(draw, "_aimedPosition", new Vector3(40f, 0f, 150f));   // the ground: the course's end knot falls on the aimed one
+
+        var shot = new ArrowController.ShotInfo();
+        creator.CreateCourse(ref shot, 2, 0);
+        var spline = container.Spline;
+        Assert.Equal(5, spline.Count);   // start, the two relays, the aimed point, the end
+        for (int i = 0; i < spline.Count; i++) Assert.False(float.IsNaN(spline[i].Position.x + spline[i].Position.z), "knot " + i);
+        Assert.Equal(new Vector3(40f, 0f, 150f), (Vector3)spline[3].Position);
+    }
 }

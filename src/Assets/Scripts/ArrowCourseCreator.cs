@@ -546,8 +546,8 @@ public class ArrowCourseCreator : MonoBehaviour
                     float3 localOut = math.mul(knot3.Rotation, knot3.TangentOut);
 
                     if(math.lengthsq(localTan) < 1e-6f) 
-                    { Debug.LogWarning("spline[3] の TangentIn（ワールド変換後）がゼロベクトルです。"); return; }
-                    float3 Dir_3_Dir = -math.normalize(localOut);
+                    { Debug.LogWarning("spline[3] の TangentIn（ワールド変換後）がゼロベクトルです。"); localTan = float3.zero; }
+                    float3 Dir_3_Dir = math.normalizesafe(localTan);
                     
                     float2 XZ_p0 = p0.xz;
                     float2 dir_p0 = knot2PosDirection.xz;
