@@ -8,7 +8,7 @@ using UnityEngine.Splines;
 public class ArrowController : MonoBehaviour
 {
     [Header("基本設定")] [SerializeField] private float _initialArrowSpeed = 100f;             // 初速度
-    [SerializeField] private readonly float _gravityAcceleration = 9.80665f; // 重力加速度
+    [SerializeField] private float _gravityAcceleration = 9.80665f; // 重力加速度
 
     [Header("雷スキルの動きで使う設定")] [SerializeField]
     private AnimationCurve _risingCurve = new(new Keyframe(0, 0, 0, 2), new Keyframe(1, 1, 0, 0));

@@ -216,6 +216,7 @@ public class ElfAimParameterController : MonoBehaviour {
         
         _paramLeftArmAngle.Value = 0f;
         _paramReleaseRightArm.Value = 0f;
+        if(_releaseCoroutine != null) StopCoroutine(_releaseCoroutine);
         _releaseCoroutine = null;
 	}
 }

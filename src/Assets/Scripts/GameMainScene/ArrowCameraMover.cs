@@ -370,7 +370,7 @@ public class ArrowCameraMover : MonoBehaviour
                 float rate = (Mathf.Clamp01(_timeManager.ElapsedSlowTime / curveDuration));
                 rate = _targetChangeCurveOnSlowMotionForLightning.Evaluate(rate);
 
-                _extensionTarget = Vector3.Slerp(_initialExtensionTargetPos, _enemyPositionOnSlowMotionStart, rate);
+                _extensionTarget = Vector3.Lerp(_initialExtensionTargetPos, _enemyPositionOnSlowMotionStart, rate);
             }
         }
         
@@ -900,7 +900,7 @@ public class ArrowCameraMover : MonoBehaviour
         
         if (shotInfo.IsBeyondEnemy && !shotInfo.HasCollidedOnSpline)
         {
-            if (_landingTargetTime == Mathf.Epsilon)
+            if (_landingTargetTime <= Mathf.Epsilon)
             {
                 return;
             }

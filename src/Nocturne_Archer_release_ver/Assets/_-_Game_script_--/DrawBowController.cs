@@ -705,6 +705,7 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         bool isRect = pVp.z > 0f && pVp.x >= 0f && pVp.x <= 1f && pVp.y >= 0f && pVp.y <= 1f;
         var center = new Vector2(0.5f, 0.5f);
         var enemyDir = new Vector2(pVp.x, pVp.y) - center;
+        if (pVp.z < 0f) enemyDir *= -1f;
 
         float edgeThreshold = 0.5f;
         if (!isRect || enemyDir.sqrMagnitude > edgeThreshold * edgeThreshold)
