@@ -113,7 +113,7 @@ namespace NocturneArcher
 
         void Press(GameObject go)
         {
-            if (!go.activeInHierarchy) Print($"({go.name} is hidden: nothing takes the pointer there)");
+            if (!go.activeInHierarchy) { Print($"({go.name} is hidden: nothing takes the pointer there)"); return; }
             var rt = go.transform as RectTransform;
             _pointer = rt != null ? ScreenCenter(rt) : _pointer;
             Input.SetMousePosition(_pointer);
@@ -244,7 +244,7 @@ namespace NocturneArcher
                 var go = kv.Value;
                 if (go == null) { if (_watched.Remove(kv.Key)) Say($"{kv.Key} is gone"); continue; }
                 if (go.GetComponent<Canvas>() != null || go.GetComponent<CanvasGroup>() != null || go.GetComponent<Selectable>() != null) _watched.Add(kv.Key);
-                if (go.GetComponent<Canvas>() is Canvas canvas) Check(canvas, canvas.enabled && go.activeInHierarchy, () => $"{kv.Key} {(canvas.enabled ? "shows" : "hides")}");
+                if (go.GetComponent<Canvas>() is Canvas canvas) Check(canvas, canvas.enabled && go.activeInHierarchy, () => $"{kv.Key} {(canvas.enabled && go.activeInHierarchy ? "shows" : "hides")}");
                 if (go.GetComponent<CanvasGroup>() is CanvasGroup g) Check(g, g.alpha > 0.001f, () => $"{kv.Key} {(g.alpha > 0.001f ? "fades in" : "fades out")}");
                 if (go.transform is RectTransform && (go.GetComponent<Selectable>() != null || go.GetComponent<CanvasGroup>() != null))
                     Check(go, go.activeSelf, () => $"{kv.Key} {(go.activeSelf ? "is shown" : "is hidden")}");

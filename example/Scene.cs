@@ -341,7 +341,7 @@ namespace NocturneArcher
             if (v is IEnumerable en) foreach (var x in en) items.Add(x);
             int n = e == typeof(AnimationCurve) ? 16 // curve lists reach every curveIndex the callers pass
                 : items.Count > 0 ? items.Count : ListLength.TryGetValue(Key(f), out var l) ? l : 3;
-            while (items.Count < n) items.Add(e.IsValueType ? Activator.CreateInstance(e) : null);
+            while (items.Count < n) items.Add(e.IsValueType && e != typeof(Color) ? Activator.CreateInstance(e) : null);
             for (int i = 0; i < items.Count; i++)
                 if (IsNull(items[i])) items[i] = e == typeof(Color) ? Color.white : Value(owner, f, e, Key(f) + "." + i, items[i]);
             if (t.IsArray) { var a = Array.CreateInstance(e, items.Count); for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i); return a; }

@@ -31,6 +31,9 @@ public class JobsTests : System.IDisposable
         _game.Build();
         Play("wait 2; click openingSkipBtn; wait 2");
         Assert.True(Clickable("startButton"));
+
+        _game.Find("titleCanvas").SetActive(false);   // its Canvas stays enabled: the title is gone from the screen all the same
+        Assert.Contains("titleCanvas hides", Play("wait 0.1"));
     }
 
     [Fact]
