@@ -32,7 +32,7 @@ namespace NocturneArcher
             ["ArrowController"] = "MeshRenderer", ["FrictionAuraController"] = "MeshRenderer ShaderPropertyChanger",
             ["SkipSlowMotionBtnController"] = "CanvasGroupController Button Image", ["SkipBtnController"] = "Button Image",
             ["NotificationController"] = "Image CanvasGroupController UIParamChanger", ["PointerEffectObject"] = "Image",
-            ["ManaAuraColorChanger"] = "Image", ["MagicCircleController"] = "Animator NormalDissolveChanger Image",
+            ["ManaAuraPramChanger"] = "Image", ["MagicCircleController"] = "Animator NormalDissolveChanger Image",
             ["HitTextController"] = "CanvasGroupController UIParamChanger", ["HideLineController"] = "UIParamChanger",
             ["ReticleController"] = "UIParamChanger", ["SaturatedLineController"] = "UIParamChanger",
             ["DistortionWaveController"] = "Image", ["DownArrowController"] = "Image", ["UIBlinkController"] = "Image",
