@@ -138,7 +138,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void TransformTweenerCallsBackOnceAndTracksATweenChainedFromItsCallback()
+    public void TweenersCallBackOnceAndTrackATweenChainedFromTheirCallback()
     {
         var go = new GameObject("tweened");
         var tweener = go.AddComponent<TransformTweener>();
@@ -154,6 +154,15 @@ public class RulesTests
         tweener.StopAllTweens();
         EngineLoop.Run(1f);
         Assert.InRange(go.transform.position.x, 5.1f, 8.9f);
+
+        EngineLoop.BeginSceneBuild();   // the post effects' watcher in the same way: once, after all three bloom values
+        var volume = go.AddComponent<UnityEngine.Rendering.Volume>();
+        volume.sharedProfile = new UnityEngine.Rendering.VolumeProfile { components = { new Bloom() } };
+        var post = go.AddComponent<PostFXController>();
+        TestWorld.Set(post, "_volume", volume);
+        EngineLoop.EndSceneBuild();
+        post.SetBloom(0.5f, 2f, 0.25f, onComplete: () => calls++);
+        Assert.Equal(2, calls);
     }
 
     [Fact]

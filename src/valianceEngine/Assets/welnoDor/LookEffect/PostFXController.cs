@@ -78,6 +78,7 @@ public class PostFXController : MonoBehaviour
         chroma.positionY.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.StartTween("intensityCenter", v => chroma.intensityCenter.value = v,
             chroma.intensityCenter.value, intensityCenter,
@@ -94,6 +95,7 @@ public class PostFXController : MonoBehaviour
         tweener.StartTween("positionY", v => chroma.positionY.value = v,
             chroma.positionY.value, positionY,
             duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetChromaticAberration(
@@ -110,6 +112,7 @@ public class PostFXController : MonoBehaviour
         chroma.positionY.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.ResetValue("intensityCenter", v => chroma.intensityCenter.value = v,
             chroma.intensityCenter.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
@@ -122,6 +125,7 @@ public class PostFXController : MonoBehaviour
 
         tweener.ResetValue("positionY", v => chroma.positionY.value = v,
             chroma.positionY.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
 
@@ -141,6 +145,7 @@ public class PostFXController : MonoBehaviour
         bloom.scatter.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.StartTween("threshold", v => bloom.threshold.value = v,
             bloom.threshold.value, threshold,
@@ -153,6 +158,7 @@ public class PostFXController : MonoBehaviour
         tweener.StartTween("scatter", v => bloom.scatter.value = v,
             bloom.scatter.value, scatter,
             duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetBloom(
@@ -168,6 +174,7 @@ public class PostFXController : MonoBehaviour
         bloom.scatter.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.ResetValue("threshold", v => bloom.threshold.value = v,
             bloom.threshold.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
@@ -177,6 +184,7 @@ public class PostFXController : MonoBehaviour
 
         tweener.ResetValue("scatter", v => bloom.scatter.value = v,
             bloom.scatter.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
 
@@ -198,6 +206,7 @@ public class PostFXController : MonoBehaviour
         dof.aperture.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.StartTween("focusDistance", v => dof.focusDistance.value = v,
             dof.focusDistance.value, focusDistance,
@@ -210,6 +219,7 @@ public class PostFXController : MonoBehaviour
         tweener.StartTween("aperture", v => dof.aperture.value = v,
             dof.aperture.value, aperture,
             duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetDepthOfFieldBokeh(
@@ -227,6 +237,7 @@ public class PostFXController : MonoBehaviour
         dof.aperture.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.ResetValue("focusDistance", v => dof.focusDistance.value = v,
             dof.focusDistance.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
@@ -236,6 +247,7 @@ public class PostFXController : MonoBehaviour
 
         tweener.ResetValue("aperture", v => dof.aperture.value = v,
             dof.aperture.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
 
@@ -257,6 +269,7 @@ public class PostFXController : MonoBehaviour
         dof.gaussianMaxRadius.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.StartTween("gaussianStart", v => dof.gaussianStart.value = v,
             dof.gaussianStart.value, gaussianStart,
@@ -269,6 +282,7 @@ public class PostFXController : MonoBehaviour
         tweener.StartTween("gaussianMaxRadius", v => dof.gaussianMaxRadius.value = v,
             dof.gaussianMaxRadius.value, gaussianMaxRadius,
             duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ResetDepthOfFieldGaussian(
@@ -286,6 +300,7 @@ public class PostFXController : MonoBehaviour
         dof.gaussianMaxRadius.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.ResetValue("gaussianStart", v => dof.gaussianStart.value = v,
             dof.gaussianStart.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
@@ -295,6 +310,7 @@ public class PostFXController : MonoBehaviour
 
         tweener.ResetValue("gaussianMaxRadius", v => dof.gaussianMaxRadius.value = v,
             dof.gaussianMaxRadius.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
 
@@ -312,6 +328,7 @@ public class PostFXController : MonoBehaviour
         motionBlur.clamp.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.StartTween("intensity", v => motionBlur.intensity.value = v,
             motionBlur.intensity.value, intensity,
@@ -320,6 +337,7 @@ public class PostFXController : MonoBehaviour
         tweener.StartTween("clamp", v => motionBlur.clamp.value = v,
             motionBlur.clamp.value, clamp,
             duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
     public void ReseetMotionBlur(
@@ -333,12 +351,14 @@ public class PostFXController : MonoBehaviour
         motionBlur.clamp.overrideState = true;
 
         TweenCompletionWatcher watcher = onComplete != null ? new TweenCompletionWatcher(onComplete) : null;
+        var hold = watcher?.WrapCallback(); // 全プロパティを始めるまで完了を待たせる
 
         tweener.ResetValue("intensity", v => motionBlur.intensity.value = v,
             motionBlur.intensity.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
 
         tweener.ResetValue("clamp", v => motionBlur.clamp.value = v,
             motionBlur.clamp.value, duration, delay, curveIndex, ignoreTimeScale, watcher?.WrapCallback());
+        hold?.Invoke();
     }
 
 }
