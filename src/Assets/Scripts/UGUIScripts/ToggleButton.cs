@@ -94,16 +94,9 @@ public class ToggleButton : Button
 	protected override void OnDisable()
 	{
 		base.OnDisable();
-		if (_toggleChangeCoroutine == null) return;
 
 		// Animation Stopped By Deactivation: Finish It At Once
-		_fillImage.fillAmount = _currentState == State.On ? _fillMax : _fillMin;
-		float handleAnchorX = _currentState == State.On ? 1f : 0f;
-		_handleRT.anchorMin = new Vector2(handleAnchorX, 0f);
-		_handleRT.anchorMax = new Vector2(handleAnchorX, 1f);
-
-		interactable = true;
-		_toggleChangeCoroutine = null;
+		if (_toggleChangeCoroutine != null) ChangeToggleValuesCoroutine(_currentState, 0f).MoveNext();
 	}
 
 	public void SetState(State state)
