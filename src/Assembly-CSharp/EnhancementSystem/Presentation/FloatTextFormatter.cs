@@ -43,8 +43,7 @@ public class FloatTextFormatter : MonoBehaviour
         List<int> separatedNum = new();
         while (0 < calcedValue)
         {
-            int temp = calcedValue % 10; // 10で割った余りを取る
-            separatedNum.Add(temp);
+            separatedNum.Add(calcedValue % 10); // 10で割った余りを取る
             calcedValue /= 10; // 10で割る。整数型なので小数切り捨て
         }
 
