@@ -21,8 +21,8 @@ public class UIGlowColorChanger : MonoBehaviour
 
     void Awake()
     {
-        var mat = GetComponent<UIGlowColor>();
-        _originalGlowColor = mat.GlowColor;
+        var uigc = GetComponent<UIGlowColor>();
+        _originalGlowColor = uigc.GlowColor;
     }
 
     /// <summary>
