@@ -582,13 +582,13 @@ public class UIParamChanger : MonoBehaviour
         bool ignoreTimescale = false)
     {
         // UIStretchOffsetChanger コンポーネントを取得（なければ追加する）
-        UIStretchOffsetChanger sizeChanger = GetComponent<UIStretchOffsetChanger>();
-        if(sizeChanger == null)
+        UIStretchOffsetChanger offsetChanger = GetComponent<UIStretchOffsetChanger>();
+        if(offsetChanger == null)
         {
-            sizeChanger = gameObject.AddComponent<UIStretchOffsetChanger>();
+            offsetChanger = gameObject.AddComponent<UIStretchOffsetChanger>();
         }
         // オフセット変更処理を呼び出す
-        sizeChanger.ChangeOffset(id, delaySeconds, from, to, duration, curveIndex, ignoreTimescale);
+        offsetChanger.ChangeOffset(id, delaySeconds, from, to, duration, curveIndex, ignoreTimescale);
     }
     /// <summary>
     /// 指定された待機秒数の後、対象オブジェクトのAnchorを指定した量だけ変更する。
@@ -603,13 +603,13 @@ public class UIParamChanger : MonoBehaviour
         bool ignoreTimescale = false)
     {
         // UIAnchorChanger コンポーネントを取得（なければ追加する）
-        UIAnchorChanger sizeChanger = GetComponent<UIAnchorChanger>();
-        if(sizeChanger == null)
+        UIAnchorChanger anchorChanger = GetComponent<UIAnchorChanger>();
+        if(anchorChanger == null)
         {
-            sizeChanger = gameObject.AddComponent<UIAnchorChanger>();
+            anchorChanger = gameObject.AddComponent<UIAnchorChanger>();
         }
         // アンカー変更処理を呼び出す
-        sizeChanger.ChangeAnchor(id, delaySeconds, from, to, duration, curveIndex, ignoreTimescale);
+        anchorChanger.ChangeAnchor(id, delaySeconds, from, to, duration, curveIndex, ignoreTimescale);
     }
 
     /// <summary>
