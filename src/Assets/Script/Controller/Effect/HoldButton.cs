@@ -416,8 +416,8 @@ public class HoldButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     /// <summary>
     /// インタラクションの可否設定
     /// </summary>
-    public void SetInteractable(bool flag)
+    public void SetInteractable(bool interactable)
     {
-        _interactable = flag;
+        _interactable = interactable;
     }
 }
