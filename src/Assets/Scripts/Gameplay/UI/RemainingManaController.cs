@@ -105,9 +105,9 @@ public class RemainingManaController : MonoBehaviour
                 valueNormalization = _curves[curveIndex].Evaluate(valueNormalization);
             }
 
-            float julioShiki = Mathf.Lerp(startNum, targetNum, valueNormalization);
-            _setNumberText.Value = Mathf.FloorToInt(julioShiki);
-            _remainingManaValue = Mathf.FloorToInt(julioShiki);
+            float currentNum = Mathf.Lerp(startNum, targetNum, valueNormalization);
+            _setNumberText.Value = Mathf.FloorToInt(currentNum);
+            _remainingManaValue = Mathf.FloorToInt(currentNum);
 
             elapsedTime += Time.deltaTime;
             yield return null;
