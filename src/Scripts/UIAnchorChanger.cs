@@ -89,14 +89,14 @@ public class UIAnchorChanger : MonoBehaviour
         while (elapsedTime < duration)
         {
             // 0〜1に正規化
-            var tempValue = Mathf.Clamp01(elapsedTime / duration);
+            var ratio = Mathf.Clamp01(elapsedTime / duration);
             // カーブを適用
             if(canUseCurve)
-                tempValue = _curves[curveIndex].Evaluate(tempValue);
+                ratio = _curves[curveIndex].Evaluate(ratio);
             // 補間
-            var targetValue = Mathf.Lerp(from, to, tempValue);
+            var currentValue = Mathf.Lerp(from, to, ratio);
 
-            SetValue(id, targetValue);
+            SetValue(id, currentValue);
 
             float dt = ignoreTimescale ? Time.unscaledDeltaTime : Time.deltaTime;
             elapsedTime += dt;
