@@ -280,10 +280,10 @@ public class DetectionMeterController : MonoBehaviour
             {
                 t = _detectionMeterCurves[curveIndex].Evaluate(t);
             }
-            float curveVal = Mathf.Lerp(startAmount, targetAmount, t);
-            _detectionMeterImg.fillAmount = curveVal;
-            _detectionMeterLightRT.anchorMin = new Vector2(curveVal, 0.5f);
-            _detectionMeterLightRT.anchorMax = new Vector2(curveVal, 0.5f);
+            float currentAmount = Mathf.Lerp(startAmount, targetAmount, t);
+            _detectionMeterImg.fillAmount = currentAmount;
+            _detectionMeterLightRT.anchorMin = new Vector2(currentAmount, 0.5f);
+            _detectionMeterLightRT.anchorMax = new Vector2(currentAmount, 0.5f);
 
             elapsedTime += Time.deltaTime;
             yield return null;
