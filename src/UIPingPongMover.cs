@@ -31,8 +31,8 @@ public class UIPingPongMover : MonoBehaviour
         while(_canMove)
         {
             time += Time.deltaTime * _speed;
-            float num = Mathf.PingPong(time, 1.0f);
-            float val                   = _curve.Evaluate(num) * _amplitude;
+            float t = Mathf.PingPong(time, 1.0f);
+            float val                   = _curve.Evaluate(t) * _amplitude;
             Vector2 target;
             switch(_direction)
             {
