@@ -93,8 +93,8 @@ public class SkillRingFXController : MonoBehaviour
             Material mat = _materials[_skillNum];
             mat.SetFloat("_Intensity", targetIntensity);
             mat.SetFloat("_Scale", targetScale);
-            Vector4 currentOffsetVec4 = new(targetOffset.x, targetOffset.y, 0f, 0f);
-            mat.SetVector("_Offset", currentOffsetVec4);
+            Vector4 targetOffsetVec4 = new(targetOffset.x, targetOffset.y, 0f, 0f);
+            mat.SetVector("_Offset", targetOffsetVec4);
             mat.SetFloat("_Speed", targetSpeed);
             _coroutine = null;
             return;
