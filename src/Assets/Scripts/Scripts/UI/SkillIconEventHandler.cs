@@ -127,8 +127,7 @@ public class SkillIconEventHandler : MonoBehaviour, IPointerDownHandler, IPointe
 
         if (delaySeconds == 0f && duration == 0f)
         {
-            Color color = _unselectedColor * multiplyColor;
-            GetComponent<Image>().color = color;
+            GetComponent<Image>().color = _unselectedColor * multiplyColor;
             _colorCoroutine = null;
             return;
         }
