@@ -42,9 +42,7 @@ public class UVScroller : MonoBehaviour
 
     private void CalcSinWaveX()
     {
-        var sinTime = _sinTimeX;
-        
-        var sinPower = _sinFrequencyX / (sinTime);
+        var sinPower = _sinFrequencyX / _sinTimeX;
         var input = Mathf.Cos(2.0f * Mathf.PI * sinPower * Time.time);
         _scrollX = input * _sinFactorX;
 
@@ -56,9 +54,7 @@ public class UVScroller : MonoBehaviour
 
     private void CalcSinWaveY()
     {
-        var sinTime = _sinTimeY;
-
-        var sinPower = _sinFrequencyY / (sinTime);
+        var sinPower = _sinFrequencyY / _sinTimeY;
         var input = Mathf.Cos(2.0f * Mathf.PI * sinPower * Time.time);
         _scrollY = input * _sinFactorY;
 
