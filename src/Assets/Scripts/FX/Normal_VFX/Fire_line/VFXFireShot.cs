@@ -203,8 +203,8 @@ public class VFXFireShot : MonoBehaviour
         _lightIntensityCopy = lightIntensity;
 
         // 明滅
-        float newIntensity = Mathf.Sin(2f * Mathf.PI * Time.time * _blinkFrequency) * _blinkIntensity;
-        _pointLight.intensity = _lightIntensityCopy + newIntensity;
+        float blink = Mathf.Sin(2f * Mathf.PI * Time.time * _blinkFrequency) * _blinkIntensity;
+        _pointLight.intensity = _lightIntensityCopy + blink;
     }
 
     public void PlayOnCollision(int playerLv)
@@ -390,7 +390,7 @@ public class VFXFireShot : MonoBehaviour
         _timeCountSpeed = 1f;
     }
 
-    public void SwitchAlphaForSlowMotion(bool flag)
+    public void SwitchAlphaForSlowMotion(bool isSlowMotion)
     {
         // Lv2のみ実行
         if(_currentPlayerLv != 2)
@@ -398,7 +398,7 @@ public class VFXFireShot : MonoBehaviour
             return;
         }
 
-        if(flag)
+        if(isSlowMotion)
         {
             _visualEffect.SetFloat(_sparkAlphaID, _sparkAlphaInSlowMotion); 
             _outsideBlazeSPC.SetFloat(_alphaID, _blazeAlphaInSlowMotion);
