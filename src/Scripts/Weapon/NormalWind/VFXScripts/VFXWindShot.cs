@@ -52,8 +52,8 @@ public class VFXWindShot : MonoBehaviour
     private readonly int _endTornadoSpeedID = Shader.PropertyToID("EndTornadoSpeed");
     private readonly int _endTornadoVelocityID = Shader.PropertyToID("EndTornadoVelocity");
     private readonly int _slowRateID = Shader.PropertyToID("SlowRate");
-    private readonly int _isSlowMotion = Shader.PropertyToID("IsSlowMotion");
-    private readonly int _tornadoAxis = Shader.PropertyToID("TornadoAxis");
+    private readonly int _isSlowMotionID = Shader.PropertyToID("IsSlowMotion");
+    private readonly int _tornadoAxisID = Shader.PropertyToID("TornadoAxis");
     private readonly int _alphaID = Shader.PropertyToID("_Alpha");
     private readonly int _chromaHueID = Shader.PropertyToID("_ChromaHue");
     private readonly int _saturationID = Shader.PropertyToID("_Saturation");
@@ -74,14 +74,14 @@ public class VFXWindShot : MonoBehaviour
     private void OnEnable()
     {
         _trailTrList.Clear();
-        foreach (var i in _trails)
+        foreach (var trail in _trails)
         {
-            var trTr = i.GetComponent<Transform>();
+            var trTr = trail.GetComponent<Transform>();
             _trailTrList.Add(trTr);
         }
-        foreach (var i in _trails)
+        foreach (var trail in _trails)
         {
-            i.enabled = false;
+            trail.enabled = false;
         }
         _frictionTr = _frictionAuraController.GetComponent<Transform>();
         _visualEffect.enabled = false;
@@ -108,7 +108,7 @@ public class VFXWindShot : MonoBehaviour
         {
             _trailContainer1.Rotate(Vector3.forward * _trailRotationSpeed * Time.deltaTime);
             _trailContainer2.Rotate(Vector3.forward * -_trailRotationSpeed * Time.deltaTime);
-            _visualEffect.SetVector3(_tornadoAxis, _arrowTr.forward);
+            _visualEffect.SetVector3(_tornadoAxisID, _arrowTr.forward);
             if (_playerLv == 2)
             {
                 _frictionTr.Rotate(Vector3.forward * 1440.0f * Time.deltaTime);
@@ -328,12 +328,12 @@ public class VFXWindShot : MonoBehaviour
     {
         _visualEffect.playRate = _slowRate;
         _visualEffect.SetFloat(_slowRateID, _slowRate);
-        _visualEffect.SetBool(_isSlowMotion, true);
+        _visualEffect.SetBool(_isSlowMotionID, true);
     }
     public void SetNormalRate()
     {
         _visualEffect.playRate = 1.0f;
-        _visualEffect.SetBool(_isSlowMotion, false);
+        _visualEffect.SetBool(_isSlowMotionID, false);
     }
     public void ResetAtBattlePhaseStart()
     {
@@ -341,9 +341,9 @@ public class VFXWindShot : MonoBehaviour
         _lightIntensityCopy = _initialLightIntensity;
         _pointLight.range = _initialLightRange;
         _canDecrease = false;
-        foreach (var i in _trails)
+        foreach (var trail in _trails)
         {
-            i.enabled = false;
+            trail.enabled = false;
         }
         _pointLight.enabled = false;
         _visualEffect.enabled = false;
