@@ -25,8 +25,7 @@ public class PointerEffectObject : MonoBehaviour
         _effectTime = 0;
 
         _image = GetComponent<Image>();
-        Material material = _image.material;
-        _newMaterial = new Material(material);
+        _newMaterial = new Material(_image.material);
         _image.material = _newMaterial;
     }
 

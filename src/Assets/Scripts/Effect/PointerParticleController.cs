@@ -73,8 +73,7 @@ public class PointerParticleController : MonoBehaviour
             if (Input.GetMouseButtonDown(0))
             {
                 //クリックした位置先にパーティクルを移動
-                Vector2 mousePositon = GetMousePositon();
-                _particleRT.anchoredPosition = mousePositon;
+                _particleRT.anchoredPosition = GetMousePositon();
 
                 Play();
                 StartPingPongImageScale();
@@ -83,8 +82,7 @@ public class PointerParticleController : MonoBehaviour
             else if (Input.GetMouseButton(0) && _isTouching)
             {
                 //クリックして移動している間のパーティクルの移動
-                Vector2 mousePositon = GetMousePositon();
-                _particleRT.anchoredPosition = mousePositon;
+                _particleRT.anchoredPosition = GetMousePositon();
             }
             else if (Input.GetMouseButtonUp(0))
             {
