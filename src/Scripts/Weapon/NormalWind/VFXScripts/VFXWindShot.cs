@@ -76,8 +76,7 @@ public class VFXWindShot : MonoBehaviour
         _trailTrList.Clear();
         foreach (var trail in _trails)
         {
-            var trTr = trail.GetComponent<Transform>();
-            _trailTrList.Add(trTr);
+            _trailTrList.Add(trail.GetComponent<Transform>());
         }
         foreach (var trail in _trails)
         {
