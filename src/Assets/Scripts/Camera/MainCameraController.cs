@@ -175,8 +175,8 @@ public class MainCameraController : MonoBehaviour
     }
 
 
-    public void SetPlayerLayerVisibility(bool flag){
-        if (flag){
+    public void SetPlayerLayerVisibility(bool isVisible){
+        if (isVisible){
             _mainCamera.cullingMask |= (1 << 7);
         }else{
             _mainCamera.cullingMask &= ~(1 << 7);
