@@ -249,9 +249,9 @@ public class EnemyController : MonoBehaviour
         }
     }
 
-    public void SwitchTracking(bool flag)
+    public void SwitchTracking(bool isTracking)
     {
-        _isTracking = flag;
+        _isTracking = isTracking;
     }
 
     private void TrackTargetByPosition(Transform trackerTr, Transform targetTr, float smoothTime)
@@ -875,10 +875,10 @@ public class EnemyController : MonoBehaviour
         _playerLossCoroutine = null;
     }
 
-    public void SwitchIrisShaderForSlowMotion(bool flag)
+    public void SwitchIrisShaderForSlowMotion(bool isSlowMotion)
     {
         Material material = _enemyMRs[4].materials[1];
-        int num = flag ? 1 : 0;
+        int num = isSlowMotion ? 1 : 0;
         material.SetInt("_IsSlowMotion", num);
     }
 
