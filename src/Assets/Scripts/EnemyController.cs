@@ -878,8 +878,7 @@ public class EnemyController : MonoBehaviour
     public void SwitchIrisShaderForSlowMotion(bool isSlowMotion)
     {
         Material material = _enemyMRs[4].materials[1];
-        int num = isSlowMotion ? 1 : 0;
-        material.SetInt("_IsSlowMotion", num);
+        material.SetInt("_IsSlowMotion", isSlowMotion ? 1 : 0);
     }
 
     private IEnumerator DelayCoroutine(float delaySeconds, Action act)
@@ -951,8 +950,7 @@ public class EnemyController : MonoBehaviour
             _enemyTr.position = _initialPos;
             _enemyTr.rotation = Quaternion.Euler(_initialRot);
             
-            int indexForNamesFromA = _namesFromA.Count;
-            int randomIndex = UnityEngine.Random.Range(0, indexForNamesFromA);
+            int randomIndex = UnityEngine.Random.Range(0, _namesFromA.Count);
             _currentTriggerName = _namesFromA[randomIndex].Substring(3, 4);
             _animator.SetTrigger(_currentTriggerName);
         
