@@ -203,9 +203,7 @@ public class MainCameraController : MonoBehaviour
     private void RotateWithSinWave(){
         _elapsedSwingTime += Time.deltaTime * _swingTimeSpeed;
         if (_sinSmoothTime < 1){
-            float result = _sinSmoothTime;
-            result = Mathf.SmoothDamp(result, 1f, ref _currentSmoothVel, 1f);
-            _sinSmoothTime = result;
+            _sinSmoothTime = Mathf.SmoothDamp(_sinSmoothTime, 1f, ref _currentSmoothVel, 1f);
             _sinSmoothTime = _sinSmoothTime > 0.99f ? 1: _sinSmoothTime;
         }
         float sinAmpX = Mathf.Sin(2*Mathf.PI*_frequensyX*_elapsedSwingTime)*_sinAmplitudeX * _sinSmoothTime;
