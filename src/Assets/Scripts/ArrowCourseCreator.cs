@@ -384,10 +384,10 @@ public class ArrowCourseCreator : MonoBehaviour
             // 登り判定（最初に大きく上方向に伸びたノットのratioを知る）
             for (int i = 0; i < detailedPointsCount; i++)
             {
-                var pos2 = (Vector3)(spline[i + 1].Position - spline[i].Position);
-                var pos2Normalized = pos2.normalized;
+                var segment = (Vector3)(spline[i + 1].Position - spline[i].Position);
+                var segmentNormalized = segment.normalized;
                 
-                if (pos2Normalized.y - diff.normalized.y > 0.5f)
+                if (segmentNormalized.y - diff.normalized.y > 0.5f)
                 {
                     SplineUtility.GetNearestPoint(spline, spline[i].Position, out _, out var tEnt);
                     shotInfo.SetRisingStartRate(tEnt);
@@ -421,10 +421,10 @@ public class ArrowCourseCreator : MonoBehaviour
             
             // 符号付きの差分角度を求める 範囲が−180 ~ 180になってしまうので、0 ~ 10に修正する
             // fixedVector2からplayerAimABVector2へどちらに回転するかを示している
-            float c = Vector2.SignedAngle(fixedVector2, playerAimABVector2);
+            float signedAngle = Vector2.SignedAngle(fixedVector2, playerAimABVector2);
             
             // 符号付きの差分角度が0~10の時、0~1が出力される
-            float maxTriggeredAngle = Mathf.InverseLerp(0f, 10f, c);
+            float maxTriggeredAngle = Mathf.InverseLerp(0f, 10f, signedAngle);
             
             // 求めた割合を使って、ratioを求める
             float relayRate = Mathf.Lerp(_windRelayRateMax, _windRelayRateMin, maxTriggeredAngle);
@@ -547,12 +547,12 @@ public class ArrowCourseCreator : MonoBehaviour
 
                     if(math.lengthsq(localTan) < 1e-6f) 
                     { Debug.LogWarning("spline[3] の TangentIn（ワールド変換後）がゼロベクトルです。"); localTan = float3.zero; }
-                    float3 Dir_3_Dir = math.normalizesafe(localTan);
+                    float3 knot3Direction = math.normalizesafe(localTan);
                     
                     float2 XZ_p0 = p0.xz;
                     float2 dir_p0 = knot2PosDirection.xz;
                     float2 XZ_p1 = p3.xz;
-                    float2 dir_p1 = Dir_3_Dir.xz;
+                    float2 dir_p1 = knot3Direction.xz;
                     
                     if (LineLineIntersection(XZ_p0, dir_p0, XZ_p1, dir_p1, out float2 pos2))
                     {
@@ -842,13 +842,13 @@ public class ArrowCourseCreator : MonoBehaviour
 
                 if (isCollidedWithMountain)
                 {
-                    Vector3 plusRate = _splineContainer.EvaluatePosition(sampleRate - 0.05f);
+                    Vector3 posBeforeGoal = _splineContainer.EvaluatePosition(sampleRate - 0.05f);
                     Vector3 goalPos1 = _splineContainer.EvaluatePosition(sampleRate);
-                    var dir = (goalPos1 - plusRate).normalized;
+                    var dir = (goalPos1 - posBeforeGoal).normalized;
                     
-                    var distance = Vector3.Distance(plusRate, goalPos1) + 1;
+                    var distance = Vector3.Distance(posBeforeGoal, goalPos1) + 1;
                     
-                    if (Physics.Raycast(plusRate, dir, out RaycastHit hit1, distance, _terrainLayerMask))
+                    if (Physics.Raycast(posBeforeGoal, dir, out RaycastHit hit1, distance, _terrainLayerMask))
                     {
                         var normal = hit1.normal;
                         _collisionNormalOnSpline = normal;
