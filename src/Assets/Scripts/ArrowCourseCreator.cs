@@ -372,9 +372,7 @@ public class ArrowCourseCreator : MonoBehaviour
 
             spline.Add(new BezierKnot(curvePointPosition));
 
-            var pos1 = new BezierKnot(pointLast);
-
-            spline.Add(pos1);
+            spline.Add(new BezierKnot(pointLast));
             
             spline.SetTangentMode(TangentMode.Linear);
             splineCount = SplineUtility.GetCurveCount(spline);
@@ -850,8 +848,7 @@ public class ArrowCourseCreator : MonoBehaviour
                     
                     if (Physics.Raycast(posBeforeGoal, dir, out RaycastHit hit1, distance, _terrainLayerMask))
                     {
-                        var normal = hit1.normal;
-                        _collisionNormalOnSpline = normal;
+                        _collisionNormalOnSpline = hit1.normal;
                     }
                 }
                 
@@ -885,9 +882,7 @@ public class ArrowCourseCreator : MonoBehaviour
 
         var yThreshold0 = 2;
         
-        var isCollidedWithMountainOnSpline = layer == _forestLayer && goalPosOnSpline.y < yThreshold1 && goalPosOnSpline.y > yThreshold0;
-
-        return isCollidedWithMountainOnSpline;
+        return layer == _forestLayer && goalPosOnSpline.y < yThreshold1 && goalPosOnSpline.y > yThreshold0;
     }
 
     public void SetEndForest(Vector3 collisionPos, float offsetDistance = 0f, Vector3 direction = default, bool castShadow = true)
