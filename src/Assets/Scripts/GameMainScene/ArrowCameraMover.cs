@@ -683,8 +683,8 @@ public class ArrowCameraMover : MonoBehaviour
         bool needsSafeCheck = false;
         if (skillNum == 0||skillNum == 2)
         {
-            float threshold2 = 0.3f;
-            needsSafeCheck = shotInfo.CurrentSplineRate > threshold2;
+            float safeThreshold = 0.3f;
+            needsSafeCheck = shotInfo.CurrentSplineRate > safeThreshold;
         }
         else if (skillNum == 1)
         {
@@ -1201,13 +1201,13 @@ public class ArrowCameraMover : MonoBehaviour
 
     private void OnDrawGizmos()
     {
-        var tmp = Gizmos.color;
+        var color = Gizmos.color;
         foreach (var point in safePointList)
         {
             Gizmos.color = new Color(1,1,0,0.9f);
             Gizmos.DrawSphere(point, 0.1f);
         }
-        Gizmos.color = tmp;
+        Gizmos.color = color;
     }
 
 
