@@ -614,10 +614,7 @@ public class ArrowCameraMover : MonoBehaviour
 
         // 5. 通常位置 = Player座標（arrowTr追従） + 補正後ベース
         Vector3 offsetVector = (-_arrowTr.forward * _flightOffsetBack + new Vector3(0, _flightOffsetUp, 0));
-        Vector3 nextPos 
-            = _arrowTr.position + baseNextPos + offsetVector;
-
-        return nextPos;
+        return _arrowTr.position + baseNextPos + offsetVector;
     }
 
     void UpdateFlightPositionBeyondEnemy(in ArrowController.ShotInfo shotInfo, int skillNum)
