@@ -614,10 +614,7 @@ public class ArrowCameraMover : MonoBehaviour
 
         // 5. 通常位置 = Player座標（arrowTr追従） + 補正後ベース
         Vector3 offsetVector = (-_arrowTr.forward * _flightOffsetBack + new Vector3(0, _flightOffsetUp, 0));
-        Vector3 nextPos 
-            = _arrowTr.position + baseNextPos + offsetVector;
-
-        return nextPos;
+        return _arrowTr.position + baseNextPos + offsetVector;
     }
 
     void UpdateFlightPositionBeyondEnemy(in ArrowController.ShotInfo shotInfo, int skillNum)
@@ -683,8 +680,8 @@ public class ArrowCameraMover : MonoBehaviour
         bool needsSafeCheck = false;
         if (skillNum == 0||skillNum == 2)
         {
-            float threshold2 = 0.3f;
-            needsSafeCheck = shotInfo.CurrentSplineRate > threshold2;
+            float safeThreshold = 0.3f;
+            needsSafeCheck = shotInfo.CurrentSplineRate > safeThreshold;
         }
         else if (skillNum == 1)
         {
@@ -1201,13 +1198,13 @@ public class ArrowCameraMover : MonoBehaviour
 
     private void OnDrawGizmos()
     {
-        var tmp = Gizmos.color;
+        var color = Gizmos.color;
         foreach (var point in safePointList)
         {
             Gizmos.color = new Color(1,1,0,0.9f);
             Gizmos.DrawSphere(point, 0.1f);
         }
-        Gizmos.color = tmp;
+        Gizmos.color = color;
     }
 
 
