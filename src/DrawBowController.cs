@@ -170,10 +170,8 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         _canRedisplayUIOnPointerUp = true;
         _hasShownCancelText = false;
 
-        var rt1 = _skillBtnRUIPC.gameObject.GetComponent<RectTransform>();
-        _skillBtnROriginPos = rt1.anchoredPosition;
-        var rt2 = _skillBtnLUIPC.gameObject.GetComponent<RectTransform>();
-        _skillBtnLOriginPos = rt2.anchoredPosition;
+        _skillBtnROriginPos = _skillBtnRUIPC.gameObject.GetComponent<RectTransform>().anchoredPosition;
+        _skillBtnLOriginPos = _skillBtnLUIPC.gameObject.GetComponent<RectTransform>().anchoredPosition;
 
         _drawBtn = _drawBtnRT.gameObject.GetComponent<Button>();
         _bowstringRImage = _bowstringRRT.gameObject.GetComponent<Image>();
@@ -192,7 +190,6 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
             var iconObj = iconRT.gameObject;
             var skillIconUIPC = iconObj.GetComponent<UIParamChanger>();
             _skillIconUIPCList.Add(skillIconUIPC);
-            var iconEH = iconObj.GetComponent<SkillIconEventHandler>();
         }
         
         HideUI();
