@@ -275,9 +275,9 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         RectTransformUtility.ScreenPointToLocalPointInRectangle(_mainCanvasRT,
             RectTransformUtility.WorldToScreenPoint(_uiCamera, endBowstringPosW), _uiCamera,
             out var endBowStringPosL);
-        float rectAngleL = Vector2.Distance(drawBtnPos, endBowStringPosL);
-        _bowstringRRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rectAngleL);
-        _bowstringLRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rectAngleL);
+        float bowstringLength = Vector2.Distance(drawBtnPos, endBowStringPosL);
+        _bowstringRRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, bowstringLength);
+        _bowstringLRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, bowstringLength);
 
         Vector2 dirToMiddle = Vector2.zero - drawBtnPos;
         Vector2 dirToTarget = endBowStringPosL - drawBtnPos;
@@ -1105,25 +1105,25 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         SwitchBtnsInteract(0f, false);
     }
 
-    private void SwitchBtnsInteract(float delaySeconds, bool b)
+    private void SwitchBtnsInteract(float delaySeconds, bool interactable)
     {
         if (_btnIntaractCoroutine != null)
         {
             StopCoroutine(_btnIntaractCoroutine);
         }
 
-        _btnIntaractCoroutine = StartCoroutine(SwitchBtnsInteractCoroutine(delaySeconds, b));
+        _btnIntaractCoroutine = StartCoroutine(SwitchBtnsInteractCoroutine(delaySeconds, interactable));
     }
 
 
-    private IEnumerator SwitchBtnsInteractCoroutine(float delaySeconds, bool b)
+    private IEnumerator SwitchBtnsInteractCoroutine(float delaySeconds, bool interactable)
     {
         if (delaySeconds > 0)
             yield return new WaitForSeconds(delaySeconds);
 
         foreach (var button in _buttons)
         {
-            button.interactable = b;
+            button.interactable = interactable;
         }
 
         _btnIntaractCoroutine = null;
