@@ -1223,10 +1223,10 @@ public class SoundController : MonoBehaviour
     /// </summary>
     public void PlayDrawCancelSound(float volume = 1.0f)
     {
-        float fadeDuration = 0.4f;
-        int enableLoop = 0;
+        float fadeOutDuration = 0.4f;
+        int fadeInDuration = 0;
 
-        PlaySound(_drawCancelAudioClip, enableLoop, fadeDuration, volume);
+        PlaySound(_drawCancelAudioClip, fadeInDuration, fadeOutDuration, volume);
     }
 
     /// <summary>
@@ -1236,10 +1236,10 @@ public class SoundController : MonoBehaviour
     {
         _soundAudioSources[1 - _currentSoundIndex].PlayOneShot(_drawCancelAudioClip, volume);
 
-        float fadeDuration = 0.4f;
-        int enableLoop = 0;
+        float fadeOutDuration = 0.4f;
+        int fadeInDuration = 0;
 
-        PlaySound(_onDetectionAudioClip, enableLoop, fadeDuration, volume);
+        PlaySound(_onDetectionAudioClip, fadeInDuration, fadeOutDuration, volume);
 
         StopBowAppearSound();
     }
