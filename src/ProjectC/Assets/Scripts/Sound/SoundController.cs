@@ -247,13 +247,13 @@ public class SoundController : MonoBehaviour
     #region BGM—p‚ÌƒƒOH“äg‚Ýc‚µ‚то
 
     /// <summary>
-    /// ŽŸ‚ÌBGM‚ðƒtƒF[ƒhƒCƒ“‚µ‚ÄÄ¶‚·‚é
+    /// 次のBGMをフェードインして再生する
     /// </summary>
-    /// <param name="audioClip">ŽŸ‚ÌBGM‚Ì‰¹º</param>
-    /// <param name="volume">ƒ{ƒŠƒ…[ƒ€</param>
-    /// <param name="fadeInDuration">ŽŸ‚ÌBGM‚Ìƒtƒ@ƒCƒ“‚Ì’·‚³</param>
-    /// <param name="fadeOutDuration">—¬‚µ‚Ä‚¢‚éBGM‚Ìƒtƒ@ƒCƒ“‚Ì’·‚³</param>
-    /// <param name="enableLoop">ƒ‹[ƒv‚³‚¹‚é‚©‚Ç‚¤‚©</param>
+    /// <param name="audioClip">次のBGMの音声</param>
+    /// <param name="volume">ボリューム</param>
+    /// <param name="fadeInDuration">次のBGMのファインの長さ</param>
+    /// <param name="fadeOutDuration">流しているBGMのファインの長さ</param>
+    /// <param name="enableLoop">ループさせるかどうか</param>
     public bool CrossfadeBGM(AudioClip audioClip, float volume = 1.0f, float fadeInDuration = 1f, float fadeOutDuration = 1f, bool enableLoop = true)
     {
         if (volume <= 0f)
@@ -261,7 +261,7 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // Œ»Ý—¬‚µ‚Ä‚¢‚éBGM‚ÌAudioSource‚Ì”Ô†‚ð‹t“]
+        // 現在流しているBGMのAudioSourceの番号を逆転
         if (_bgmAudioSources[_currentBGMIndex].isPlaying)
         {
             StopBGM(_currentBGMIndex, fadeOutDuration);
@@ -280,15 +280,15 @@ public class SoundController : MonoBehaviour
 
         _bgmAudioSources[_currentBGMIndex].loop = enableLoop;
 
-        // fadeInDuration > 0 ‚Ìê‡‚ÍAƒ{ƒŠƒ…[ƒ€‚ð 0 ‚É‚·‚é
+        // fadeInDuration > 0 の場合は、ボリュームを 0 にする
         float trueVolume = fadeInDuration > 0f ? 0f : volume;
 
-        // ‰¹éÄ¶
+        // 音声再生
         _bgmAudioSources[_currentBGMIndex].Play(audioClip, trueVolume);
 
         if (fadeInDuration > 0f)
         {
-            // ƒtƒ‰ƒOƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ª 0 ˆÈŠO‚Ìê‡‚ÍAƒtƒF[ƒhƒCƒ“
+            // フラグコールバーションが 0 以外の場合は、フェードイン
             _bgmFadeCoroutines[_currentBGMIndex] = StartCoroutine(FadeInBGM(_currentBGMIndex, volume, fadeInDuration));
         }
 
@@ -296,12 +296,12 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// BGM‚ðÄ¶‚·‚é
+    /// BGMを再生する
     /// </summary>
-    /// <param name="audioClip">ŽŸ‚ÌBGM‚Ì‰¹º</param>
-    /// <param name="volume">ƒ{ƒŠƒ…[ƒ€</param>
-    /// <param name="duration">ƒtƒ@ƒCƒ“‚Ì’·‚³</param>
-    /// <param name="enableLoop">ƒ‹[ƒv‚³‚¹‚é‚©‚Ç‚¤‚©</param>
+    /// <param name="audioClip">次のBGMの音声</param>
+    /// <param name="volume">ボリューム</param>
+    /// <param name="duration">ファインの長さ</param>
+    /// <param name="enableLoop">ループさせるかどうか</param>
     public bool PlayBGM(AudioClip audioClip, float volume = 1.0f, float duration = 0f, bool enableLoop = true)
     {
         if (volume <= 0f)
@@ -309,7 +309,7 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // Œ»Ý—¬‚µ‚Ä‚¢‚éBGM‚ÌAudioSource‚Ì”Ô†‚ð‹t“]
+        // 現在流しているBGMのAudioSourceの番号を逆転
         if (_bgmAudioSources[_currentBGMIndex].isPlaying)
         {
             _currentBGMIndex = 1 - _currentBGMIndex;
@@ -327,15 +327,15 @@ public class SoundController : MonoBehaviour
 
         _bgmAudioSources[_currentBGMIndex].loop = enableLoop;
 
-        // duration > 0 ‚Ìê‡‚ÍAƒ{ƒŠƒ…[ƒ€‚ð 0 ‚É‚·‚é
+        // duration > 0 の場合は、ボリュームを 0 にする
         float trueVolume = duration > 0f ? 0f : volume;
 
-        // ‰¹éÄ¶
+        // 音声再生
         _bgmAudioSources[_currentBGMIndex].Play(audioClip, trueVolume);
 
         if (duration > 0f)
         {
-            // ƒtƒ‰ƒOƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ª 0 ˆÈŠO‚Ìê‡‚ÍAƒtƒF[ƒhƒCƒ“
+            // フラグコールバーションが 0 以外の場合は、フェードイン
             _bgmFadeCoroutines[_currentBGMIndex] = StartCoroutine(FadeInBGM(_currentBGMIndex, volume, duration));
         }
 
@@ -343,12 +343,12 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// BGM‚ðÄ¶‚·‚é
+    /// BGMを再生する
     /// </summary>
-    /// <param name="audioClip">ŽŸ‚ÌBGM‚Ì‰¹º</param>
-    /// <param name="volume">ƒ{ƒŠƒ…[ƒ€</param>
-    /// <param name="duration">ƒtƒ@ƒCƒ“‚Ì’·‚³</param>
-    /// <param name="enableLoop">ƒ‹[ƒv‚³‚¹‚é‚©‚Ç‚¤‚©</param>
+    /// <param name="audioClip">次のBGMの音声</param>
+    /// <param name="volume">ボリューム</param>
+    /// <param name="duration">ファインの長さ</param>
+    /// <param name="enableLoop">ループさせるかどうか</param>
     public bool PlaySubBGM(AudioClip audioClip, float volume = 1.0f, float duration = 0f, bool enableLoop = false)
     {
         if (volume <= 0f)
@@ -364,15 +364,15 @@ public class SoundController : MonoBehaviour
 
         _subBGMAudioSource.loop = enableLoop;
 
-        // duration > 0 ‚Ìê‡‚ÍAƒ{ƒŠƒ…[ƒ€‚ð 0 ‚É‚·‚é
+        // duration > 0 の場合は、ボリュームを 0 にする
         float trueVolume = duration > 0f ? 0f : volume;
 
-        // ‰¹éÄ¶
+        // 音声再生
         _subBGMAudioSource.Play(audioClip, trueVolume);
 
         if (duration > 0f)
         {
-            // ƒtƒ‰ƒOƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ª 0 ˆÈŠO‚Ìê‡‚ÍAƒtƒF[ƒhƒCƒ“
+            // フラグコールバーションが 0 以外の場合は、フェードイン
             _bgmFadeCoroutines[2] = StartCoroutine(FadeInBGM(2, volume, duration));
         }
 
@@ -380,9 +380,9 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// BGM‚ð’âŽ~‚·‚é
+    /// BGMを停止する
     /// </summary>
-    /// <param name="duration">ƒtƒ@ƒCƒ“‚Ì’·‚³</param>
+    /// <param name="duration">ファインの長さ</param>
     public void StopBGM(int sourceIndex, float duration = 0f)
     {
         AudioSource audioSource = sourceIndex switch
@@ -412,9 +412,9 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// ‘S‚Ä‚ÌBGM‚ð’âŽ~‚·‚é
+    /// 全てのBGMを停止する
     /// </summary>
-    /// <param name="duration">ƒtƒ@ƒCƒ“‚Ì’·‚³</param>
+    /// <param name="duration">ファインの長さ</param>
     public void StopAllBGM(float duration = 0f)
     {
         for (int i = 0; i < _bgmAudioSources.Length; i++)
@@ -458,14 +458,14 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// BGM‚ðƒtƒF[ƒhƒCƒ“‚³‚¹‚é
+    /// BGMをフェードインさせる
     /// </summary>
-    /// <param name="sourceIndex">ControlingCoroutine‚ÌŽw’è(0`2)</param>
-    /// <param name="volume">‰¹—Ê</param>
-    /// <param name="duration">ƒtƒF[ƒhŠÔ(sec.)</param>
+    /// <param name="sourceIndex">ControlingCoroutineの指定(0～2)</param>
+    /// <param name="volume">音量</param>
+    /// <param name="duration">フェード間(sec.)</param>
     private IEnumerator FadeInBGM(int sourceIndex, float volume = 1f, float duration = 1f)
     {
-        float elapsedTime = 0f; // Œo‰ßŽžŠÔ
+        float elapsedTime = 0f; // 経過時間
 
         AudioSource audioSource = sourceIndex switch
         {
@@ -475,21 +475,21 @@ public class SoundController : MonoBehaviour
             _ => throw new ArgumentOutOfRangeException()
         };
 
-        float startVolume = audioSource.volume; // ƒtƒF[ƒhƒCƒ“‚Ì‰¹—Ê‚ÌŠJŽnŒ³
+        float startVolume = audioSource.volume; // フェードインの音量の開始元
 
-        // ƒ{ƒŠƒ…[ƒ€‚ð‚¾‚ñ‚¾‚ñ‘‚â‚µ‚Ä‚¢‚­ˆ—
+        // ボリュームをだんだん増やしていく処理
         while (elapsedTime < duration)
         {
-            // ŠÔ•âŠÔ‚µ‚½l‚ð0`1‚É‚·‚é
+            // 間補間した値を0～1にする
             float t = Mathf.Clamp01(elapsedTime / duration);
 
-            // t‚ðƒtƒF[ƒhM†‚É’u‚«Š·‚¦‚é
+            // tをフェード信号に置き換える
             t = _fadeCurve.Evaluate(t);
 
-            // t‚ÌŠ„‡‚ÅŒ»Ý‚Ì‰¹—Ê‚ð•âŠÔ‚·‚éA‚±‚ê‚ÉŠî‚¿‚¢‚Ät‚Ì’l‚ð•Ï‚¦‚é
+            // tの割合で現在の音量を補間する、これに基ちいてtの値を変える
             float currentVolume = Mathf.Lerp(startVolume, volume, t);
 
-            // ‰¹—ÊƒZƒbƒg
+            // 音量セット
             audioSource.volume = currentVolume;
 
             elapsedTime += Time.unscaledDeltaTime;
@@ -497,19 +497,19 @@ public class SoundController : MonoBehaviour
             yield return null;
         }
 
-        // ŒãŽnññ
+        // 後始末
         audioSource.volume = volume;
         _bgmFadeCoroutines[sourceIndex] = null;
     }
 
     /// <summary>
-    /// BGM‚ðƒtƒF[ƒhƒAƒEƒg‚³‚¹‚é
+    /// BGMをフェードアウトさせる
     /// </summary>
-    /// <param name="sourceIndex">ControlingCoroutine‚ÌŽw’è(0`2)</param>
-    /// <param name="duration">ƒtƒF[ƒhŠÔ(sec.)</param>
+    /// <param name="sourceIndex">ControlingCoroutineの指定(0～2)</param>
+    /// <param name="duration">フェード間(sec.)</param>
     private IEnumerator FadeOutBGM(int sourceIndex, float volume = 0f, float duration = 1f)
     {
-        float elapsedTime = 0f; // Œo‰ßŽžŠÔ
+        float elapsedTime = 0f; // 経過時間
 
         AudioSource audioSource = sourceIndex switch
         {
@@ -519,24 +519,24 @@ public class SoundController : MonoBehaviour
             _ => throw new ArgumentOutOfRangeException()
         };
 
-        float startVolume = audioSource.volume; // ƒtƒF[ƒhƒAƒEƒg‚Ì‰¹—Ê‚ÌŠJŽnŒ³
+        float startVolume = audioSource.volume; // フェードアウトの音量の開始元
 
-        // ƒ{ƒŠƒ…[ƒ€‚ð‚¾‚ñ‚¾‚ñ‘‚â‚µ‚Ä‚¢‚­ˆ—
+        // ボリュームをだんだん増やしていく処理
         while (elapsedTime < duration)
         {
-            // ŠÔ•âŠÔ‚µ‚½l‚ð0`1‚É‚·‚é
+            // 間補間した値を0～1にする
             float t = Mathf.Clamp01(elapsedTime / duration);
 
-            // ƒtƒF[ƒhƒAƒEƒg‚puŽ¸¨0v‚ÌÏŽZ‚ÅŠî‚¿‚¢‚Ä t ‚Ì’l‚ð•Ï‚¦‚é
+            // フェードアウトＱ「失→0」の積算で基ちいて t の値を変える
             t = Mathf.Clamp01(1f - t);
 
-            // t‚ðƒtƒF[ƒhM†‚É’u‚«Š·‚¦‚é
+            // tをフェード信号に置き換える
             t = _fadeCurve.Evaluate(t);
 
-            // t‚ÌŠ„‡‚ÅŒ»Ý‚Ì‰¹—Ê‚ð•âŠÔ‚·‚éA‚±‚ê‚ÉŠî‚¿‚¢‚Ät‚Ì’l‚ð•Ï‚¦‚é
+            // tの割合で現在の音量を補間する、これに基ちいてtの値を変える
             float currentVolume = Mathf.Lerp(volume, startVolume, t);
 
-            // ‰¹—ÊƒZƒbƒg
+            // 音量セット
             audioSource.volume = currentVolume;
 
             elapsedTime += Time.unscaledDeltaTime;
@@ -544,7 +544,7 @@ public class SoundController : MonoBehaviour
             yield return null;
         }
 
-        // ŒãŽnññ
+        // 後始末
         audioSource.volume = volume;
         if (audioSource.volume == 0f)
         {
@@ -554,11 +554,11 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// ƒCƒ“ƒXƒ^ƒ“ƒXŽg—p‚·‚é
+    /// インスタンス使用する
     /// </summary>
-    /// <param name="sourceIndex">ControlingCoroutine‚ÌŽw’è(0`2)</param>
-    /// <param name="volume">‰¹—Ê</param>
-    /// <param name="duration">ƒtƒF[ƒhŠÔ(sec.)</param>
+    /// <param name="sourceIndex">ControlingCoroutineの指定(0～2)</param>
+    /// <param name="volume">音量</param>
+    /// <param name="duration">フェード間(sec.)</param>
     public void ChangeBGMVolume(int sourceIndex, float volume, float duration = 0f)
     {
         AudioSource audioSource = sourceIndex switch
@@ -600,7 +600,7 @@ public class SoundController : MonoBehaviour
 
     #endregion
 
-    #region BGM—p
+    #region BGM用
 
     private bool BGMLoopPlay(AudioClip introClip, AudioClip loopClip, float volume,
         float fadeInDuration = 1f, float fadeOutDuration = 1f)
@@ -610,7 +610,7 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // Œ»Ý—¬‚µ‚Ä‚¢‚éBGM‚ÌAudioSource‚Ì”Ô†‚ð‹t“]
+        // 現在流しているBGMのAudioSourceの番号を逆転
         if (_bgmAudioSources[_currentBGMIndex].isPlaying)
         {
             StopBGM(_currentBGMIndex, fadeOutDuration);
@@ -627,13 +627,13 @@ public class SoundController : MonoBehaviour
             _bgmFadeCoroutines[_currentBGMIndex] = null;
         }
 
-        // introClip‚ÌÄ¶
+        // introClipの再生
         _bgmAudioSources[_currentBGMIndex].loop = false;
 
-        // fadeInDuration > 0 ‚Ìê‡‚ÍAƒ{ƒŠƒ…[ƒ€‚ð 0 ‚É‚·‚é
+        // fadeInDuration > 0 の場合は、ボリュームを 0 にする
         float trueVolume = fadeInDuration > 0f ? 0f : volume;
 
-        // ‰¹—ÊƒZƒbƒg
+        // 音量セット
         _bgmAudioSources[_currentBGMIndex].volume = trueVolume;
 
         _bgmAudioSources[_currentBGMIndex].clip = introClip;
@@ -645,11 +645,11 @@ public class SoundController : MonoBehaviour
 
         if (fadeInDuration > 0f)
         {
-            // ƒtƒ‰ƒOƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ª 0 ˆÈŠO‚Ìê‡‚ÍAƒtƒF[ƒhƒCƒ“
+            // フラグコールバーションが 0 以外の場合は、フェードイン
             _bgmFadeCoroutines[_currentBGMIndex] = StartCoroutine(FadeInBGM(_currentBGMIndex, volume, fadeInDuration));
         }
 
-        // loopClip‚ÌÄ¶
+        // loopClipの再生
         if (_bgmFadeCoroutines[1 - _currentBGMIndex] != null)
         {
             StopCoroutine(_bgmFadeCoroutines[1 - _currentBGMIndex]);
@@ -658,7 +658,7 @@ public class SoundController : MonoBehaviour
 
         _bgmAudioSources[1 - _currentBGMIndex].loop = true;
 
-        // ‰¹—ÊƒZƒbƒg
+        // 音量セット
         _bgmAudioSources[1 - _currentBGMIndex].volume = volume;
 
         _bgmAudioSources[1 - _currentBGMIndex].clip = loopClip;
@@ -668,7 +668,7 @@ public class SoundController : MonoBehaviour
 
         _bgmAudioSources[1 - _currentBGMIndex].PlayScheduled(loopClipFireDspTime);
 
-        // loopClipŒöŽÀ—p
+        // loopClip公実用
         if (_loopBGMDelayCoroutine != null)
         {
             StopCoroutine(_loopBGMDelayCoroutine);
@@ -694,13 +694,13 @@ public class SoundController : MonoBehaviour
         _loopBGMDelayCoroutine = null;
     }
 
-    // ƒI[ƒvƒjƒ“ƒOBGM‚ÌÄ¶
+    // オープニングBGMの再生
     public void PlayOpeningBGM()
     {
         PlayBGM(_openingAudioClip, 1f, 0f, true);
     }
 
-    // ƒ^ƒCƒgƒ‹ƒXƒNƒŠ[ƒ“BGM‚ÌÄ¶
+    // タイトルスクリーンBGMの再生
     public void PlayTitleBGM()
     {
         PlayBGM(_titleScreenAudioClip, 1f, 0f, true);
@@ -711,21 +711,21 @@ public class SoundController : MonoBehaviour
         CrossfadeBGM(_titleScreenAudioClip, 1f, fadeInDuration, fadeOutDuration, true);
     }
 
-    // ‘Oqƒpƒgƒ[ƒ‹ƒp[ƒgBGM‚ÌÄ¶
+    // 前述パトロールパートBGMの再生
     public void PlayPrologueWindBGM()
     {
-        // •—‰¹
+        // 風音
         PlayBGM(_flyingLv1AudioClips[2], 1f, 2f, true);
     }
 
-    // ‘Oqƒpƒgƒ[ƒ‹ƒp[ƒgBGM‚ÌÄ¶
+    // 前述パトロールパートBGMの再生
     public void PlayPrologueForestBGM()
     {
-        // ‰J“úŒø‰Ê‰¹
+        // 雨日効果音
         CrossfadeBGM(_ambienceAudioClip, 1f, 0.3f, 0.3f, true);
     }
 
-    // ‘Oqƒpƒgƒ[ƒ‹ƒp[ƒgBGM‚ÌÄ¶
+    // 前述パトロールパートBGMの再生
     public void PlaySwirlBGM()
     {
         _swirlBGMDelayCoroutine = StartCoroutine(PlaySwirlBGMCoroutine());
@@ -735,13 +735,13 @@ public class SoundController : MonoBehaviour
     {
         yield return new WaitForSeconds(0.7f);
 
-        // ‰J“úŒø‰Ê‰¹‚Ìƒtƒ@ƒCƒ“ƒAƒEƒg
+        // 雨日効果音のファインアウト
         StopBGM(_currentBGMIndex, 2f);
 
         // —¢‘Ö‰¹†
         PlaySubBGM(_swirlAudioClip, 1f, 0f, false);
 
-        // í“¬BGM‚ÌÄ¶
+        // 戦闘BGMの再生
         _prologueBattleBGMDelayCoroutine = StartCoroutine(PlayBattleBGMInPrologueCoroutine());
     }
 
@@ -756,13 +756,13 @@ public class SoundController : MonoBehaviour
         _prologueBattleBGMDelayCoroutine = null;
     }
 
-    // í“¬BGM‚ÌÄ¶
+    // 戦闘BGMの再生
     private void PlayBattleBGM(float fadeInDuration, float fadeOutDuration)
     {
         BGMLoopPlay(_battleBGMIntroAudioClip, _battleBGMLoopAudioClip, 1f, fadeInDuration, fadeOutDuration);
     }
 
-    // í“¬BGM‚Ì‰¹—Ê‚ðŒ¸‚ç‚·
+    // 戦闘BGMの音量を減らす
     public void FadeOutBattleBGM()
     {
         ChangeBGMVolume(_currentBGMIndex, 0.3f);
@@ -782,7 +782,7 @@ public class SoundController : MonoBehaviour
         );
     }
 
-    // ƒŠƒUƒ‹ƒgBGM‚ÌÄ¶(‰É‚¢Œ¾‚¢‚½‚¢)
+    // リザルトBGMの再生(暇い言いたい)
     public void PlayFailedBGM()
     {
         PlayBGM(_missionFailedAudioClip, 1f, 0f, false);
@@ -799,14 +799,14 @@ public class SoundController : MonoBehaviour
     }
     #endregion
 
-    #region UI ŽT—p
+    #region UI 撒用
 
     /// <summary>
-    /// UI‰¹º‚ðÄ¶‚·‚é
+    /// UI音声を再生する
     /// </summary>
-    /// <param name="audioClip">UI‰¹º</param>
-    /// <param name="fadeInDuration">UI‰¹º‚Ìƒtƒ@ƒCƒ“‚Ì’·‚³</param>
-    /// <param name="volume">ƒ{ƒŠƒ…[ƒ€</param>
+    /// <param name="audioClip">UI音声</param>
+    /// <param name="fadeInDuration">UI音声のファインの長さ</param>
+    /// <param name="volume">ボリューム</param>
     public bool PlayUISound(AudioClip audioClip, float fadeInDuration = 0f, float volume = 1.0f)
     {
         if (volume <= 0f)
@@ -814,22 +814,22 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // ‰¹‚ÌƒtƒF[ƒh‚³‚¹‚Ä‚¢‚éƒRƒ‹[ƒ`ƒ“‚ðÁ‚·
+        // 音のフェードさせているコルーチンを消す
         if (_uiSoundFadeCoroutine != null)
         {
             StopCoroutine(_uiSoundFadeCoroutine);
             _uiSoundFadeCoroutine = null;
         }
 
-        // fadeInDuration > 0 ‚Ìê‡‚ÍAƒ{ƒŠƒ…[ƒ€‚ð 0 ‚É‚·‚é
+        // fadeInDuration > 0 の場合は、ボリュームを 0 にする
         float trueVolume = fadeInDuration > 0f ? 0f : volume;
 
-        // ‰¹éÄ¶
+        // 音声再生
         _uiAudioSource.Play(audioClip, trueVolume);
 
         if (fadeInDuration > 0f)
         {
-            // ƒtƒ‰ƒOƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ª 0 ˆÈŠO‚Ìê‡‚ÍAƒtƒF[ƒhƒCƒ“
+            // フラグコールバーションが 0 以外の場合は、フェードイン
             _uiSoundFadeCoroutine = StartCoroutine(FadeInUISound(volume, fadeInDuration));
         }
 
@@ -837,10 +837,10 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// ƒ{ƒ^ƒ“‚Ìƒƒbƒ`‰¹‚È‚Ç‚ðÄ¶‚·‚é
+    /// ボタンのタッチ音などを再生する
     /// </summary>
-    /// <param name="audioClip">UI‰¹º</param>
-    /// <param name="volume">ƒ{ƒŠƒ…[ƒ€</param>
+    /// <param name="audioClip">UI音声</param>
+    /// <param name="volume">ボリューム</param>
     public bool PlayOneShotUISound(AudioClip audioClip, float volume = 1.0f)
     {
         if (volume <= 0f)
@@ -848,7 +848,7 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // ’P”­‰¹Äƒ‹[ƒv¶¬‚³‚¹‚È‚¢A—¬‚³‚¹‚é‚Æ‚«‚àŽ~‚Ü‚ç‚¹‚È‚¢‚½‚ßAƒtƒF[ƒhƒCƒ“‚à‚³‚¹‚È‚¢
+        // 単発音再ループ生成させない、流させるときも止まらせないため、フェードインもさせない
         _uiOneShotAudioSource.PlayOneShot(audioClip, volume);
 
 
@@ -856,10 +856,10 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// ƒ{ƒ^ƒ“‚Ìƒƒbƒ`‰¹‚È‚Ç‚ðÄ¶‚·‚é
+    /// ボタンのタッチ音などを再生する
     /// </summary>
-    /// <param name="audioClip">UI‰¹º</param>
-    /// <param name="volume">ƒ{ƒŠƒ…[ƒ€</param>
+    /// <param name="audioClip">UI音声</param>
+    /// <param name="volume">ボリューム</param>
     public bool PlayOneShotAudioCheckSound(AudioClip audioClip, float volume = 1.0f)
     {
         if (volume <= 0f)
@@ -867,7 +867,7 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // ’P”­‰¹Äƒ‹[ƒv¶¬‚³‚¹‚È‚¢A—¬‚³‚¹‚é‚Æ‚«‚àŽ~‚Ü‚ç‚¹‚È‚¢‚½‚ßAƒtƒF[ƒhƒCƒ“‚à‚³‚¹‚È‚¢
+        // 単発音再ループ生成させない、流させるときも止まらせないため、フェードインもさせない
         _audioSettingAudioSource.PlayOneShot(audioClip, volume);
 
 
@@ -875,9 +875,9 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// UI‰¹º‚ð’âŽ~‚·‚é
+    /// UI音声を停止する
     /// </summary>
-    /// <param name="fadeDuration">UI‰¹º‚Ìƒtƒ@ƒCƒ“‚Ì’·‚³</param>
+    /// <param name="fadeDuration">UI音声のファインの長さ</param>
     public void StopUISound(float fadeDuration = 0f)
     {
         if (_uiSoundFadeCoroutine != null)
@@ -899,20 +899,20 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// UI‰¹º‚ðƒtƒF[ƒhƒCƒ“‚³‚¹‚é
+    /// UI音声をフェードインさせる
     /// </summary>
     private IEnumerator FadeInUISound(float volume = 1f, float duration = 1f)
     {
-        float elapsedTime = 0f; // Œo‰ßŽžŠÔ
+        float elapsedTime = 0f; // 経過時間
 
         AudioSource audioSource = _uiAudioSource;
 
-        float startVolume = audioSource.volume; // ƒtƒF[ƒhƒCƒ“‚Ì‰¹—Ê‚ÌŠJŽnŒ³
+        float startVolume = audioSource.volume; // フェードインの音量の開始元
 
-        // ƒ{ƒŠƒ…[ƒ€‚ð‚¾‚ñ‚¾‚ñ‘‚â‚µ‚Ä‚¢‚­ˆ—
+        // ボリュームをだんだん増やしていく処理
         while (elapsedTime < duration)
         {
-            // t‚ÌŠ„‡‚ÅŒ»Ý‚Ì‰¹—Ê‚ð•âŠÔ‚·‚éA‚±‚ê‚ÉŠî‚¿‚¢‚Ät‚Ì’l‚ð•Ï‚¦‚é
+            // tの割合で現在の音量を補間する、これに基ちいてtの値を変える
             float t = _fadeCurve.Evaluate(Mathf.Clamp01(elapsedTime / duration));
 
             float currentVolume = Mathf.Lerp(startVolume, volume, t);
@@ -924,38 +924,38 @@ public class SoundController : MonoBehaviour
             yield return null;
         }
 
-        // ŒãŽnññ
+        // 後始末
         audioSource.volume = volume;
         _uiSoundFadeCoroutine = null;
     }
 
     /// <summary>
-    /// UI‰¹º‚ðƒtƒF[ƒhƒAƒEƒg‚³‚¹‚é
+    /// UI音声をフェードアウトさせる
     /// </summary>
     private IEnumerator FadeOutUISound(float volume = 0f, float duration = 1f)
     {
-        float elapsedTime = 0f; // Œo‰ßŽžŠÔ
+        float elapsedTime = 0f; // 経過時間
 
         AudioSource audioSource = _uiAudioSource;
 
-        float startVolume = audioSource.volume; // ƒtƒF[ƒhƒAƒEƒg‚Ì‰¹—Ê‚ÌŠJŽnŒ³
+        float startVolume = audioSource.volume; // フェードアウトの音量の開始元
 
-        // ƒ{ƒŠƒ…[ƒ€‚ð‚¾‚ñ‚¾‚ñ‘‚â‚µ‚Ä‚¢‚­ˆ—
+        // ボリュームをだんだん増やしていく処理
         while (elapsedTime < duration)
         {
-            // ŠÔ•âŠÔ‚µ‚½l‚ð0`1‚É‚·‚é
+            // 間補間した値を0～1にする
             float t = Mathf.Clamp01(elapsedTime / duration);
 
-            // ƒtƒF[ƒhƒAƒEƒg‚puŽ¸¨0v‚ÌÏŽZ‚ÅŠî‚¿‚¢‚Ä t ‚Ì’l‚ð•Ï‚¦‚é
+            // フェードアウトＱ「失→0」の積算で基ちいて t の値を変える
             t = Mathf.Clamp01(1f - t);
 
-            // t‚ðƒtƒF[ƒhM†‚É’u‚«Š·‚¦‚é
+            // tをフェード信号に置き換える
             t = _fadeCurve.Evaluate(t);
 
-            // t‚ÌŠ„‡‚ÅŒ»Ý‚Ì‰¹—Ê‚ð•âŠÔ‚·‚éA‚±‚ê‚ÉŠî‚¿‚¢‚Ät‚Ì’l‚ð•Ï‚¦‚é
+            // tの割合で現在の音量を補間する、これに基ちいてtの値を変える
             float currentVolume = Mathf.Lerp(volume, startVolume, t);
 
-            // ‰¹—ÊƒZƒbƒg
+            // 音量セット
             audioSource.volume = currentVolume;
 
             elapsedTime += Time.unscaledDeltaTime;
@@ -963,7 +963,7 @@ public class SoundController : MonoBehaviour
             yield return null;
         }
 
-        // ŒãŽnññ
+        // 後始末
         audioSource.volume = volume;
         if (audioSource.volume == 0f)
         {
@@ -975,10 +975,10 @@ public class SoundController : MonoBehaviour
 
     #endregion
 
-    #region UI‰¹ŒÊŠÖ˜A
+    #region UI音弧関連
 
     /// <summary>
-    /// ‚Í‚¶‚ß‚é‚ÆŒ¾‚¤ÛA‚È‚Ç‚Ìƒƒbƒ`‰¹‚ðÄ¶‚·‚é
+    /// はじめると言う際、などのタッチ音を再生する
     /// </summary>
     public void PlayStartBtnSound()
     {
@@ -986,7 +986,7 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// —Z’j‚Ì“ÁŽêƒXƒLƒ‹Žg—p‚ÉÀs‚µ‚½ÛA‚È‚Ç‚Ìƒƒbƒ`‰¹‚ðÄ¶‚·‚é
+    /// 融男の特殊スキル使用に実行した際、などのタッチ音を再生する
     /// </summary>
     public void PlaySkillSelectSound()
     {
@@ -995,7 +995,7 @@ public class SoundController : MonoBehaviour
 
 
     /// <summary>
-    /// ‚Í‚¶‚ß‚é‚ÆŒ¾‚¤ÛA‚È‚Ç‚Ìƒƒbƒ`‰¹‚ðÄ¶‚·‚é
+    /// はじめると言う際、などのタッチ音を再生する
     /// </summary>
     public void PlayBtnClickSound()
     {
@@ -1042,7 +1042,7 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// ƒ‚[ƒ_ƒ‹‚ðŠJ‚­ÛA‚È‚Ç‚Ìƒƒbƒ`‰¹‚ðÄ¶‚·‚é
+    /// モーダルを開く際、などのタッチ音を再生する
     /// </summary>
     public void PlayModalAppearSound()
     {
@@ -1071,7 +1071,7 @@ public class SoundController : MonoBehaviour
 
     #endregion
 
-    #region –î—ÍŒÊŠÖ˜Aiarrow, charge, detectionj
+    #region 矢力弧関連（arrow, charge, detection）
 
     public bool PlayArrowSFX(AudioClip audioClip, float volume = 1.0f)
     {
@@ -1080,14 +1080,14 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // ’P”­‰¹Äƒ‹[ƒv¶¬‚³‚¹‚È‚¢A—¬‚³‚¹‚é‚Æ‚«‚àŽ~‚Ü‚ç‚¹‚È‚¢‚½‚ßAƒtƒF[ƒhƒCƒ“‚à‚³‚¹‚È‚¢
+        // 単発音再ループ生成させない、流させるときも止まらせないため、フェードインもさせない
         _arrowSFXSource.PlayOneShot(audioClip, volume);
 
         return true;
     }
 
     /// <summary>
-    /// –î‚ð”­ŽËiLv0j
+    /// 矢を発射（Lv0）
     /// </summary>
     public void PlayShotSound(int playerLv, int skillNum, float volume = 1.0f)
     {
@@ -1179,11 +1179,11 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// –î‚Ì”ò‚ñ‚Å‚¢‚é‰¹‚ðÄ¶
+    /// 矢の飛んでいる音を再生
     /// </summary>
     public void PlayFlyingSound(int playerLv, int skillNum, float volume = 1.0f)
     {
-        // Œ»Ý‚·‚éƒV[ƒP[ƒgƒŒƒxƒ‹‚É‚æ‚Á‚Ä—¬‚·‰¹‚ð•ÏX‚·‚é
+        // 現在するシーケートレベルによって流す音を変更する
         AudioClip clip = playerLv switch
         {
             0 => _flyingLv0AudioClip,
@@ -1199,7 +1199,7 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// –î‚ð\‚¦‚é‰¹‚ðÄ¶
+    /// 矢を構える音を再生
     /// </summary>
     public void PlayDrawChargeSound(int playerLv, float volume = 1.0f)
     {
@@ -1212,7 +1212,7 @@ public class SoundController : MonoBehaviour
         };
         float fadeInDuration = 0.4f;
 
-        // ‰¹‚ÌƒtƒF[ƒhƒAƒEƒg’·‚³‚ðƒŒƒxƒ‹‚²‚Æ‚É•ÏŽw‚·‚é
+        // 音のフェードアウト長さをレベルごとに変指する
         float fadeOutDuration = playerLv == 0 ? 5 : fadeInDuration;
 
         PlaySound(clip, fadeInDuration, fadeOutDuration, volume, true, true);
@@ -1268,7 +1268,7 @@ public class SoundController : MonoBehaviour
 
     #endregion
 
-    #region SE‰¹ŒÊŠÖ˜A
+    #region SE音弧関連
 
     /// <summary>
     /// AudioClipÅÄ¶â~‚ðŠÇ—‚·‚éŠÖ”
@@ -1280,7 +1280,7 @@ public class SoundController : MonoBehaviour
             return false;
         }
 
-        // Œ»Ý—¬‚µ‚Ä‚¢‚éSE‚ÌAudioSource‚Ì”Ô†‚ð‹t“]
+        // 現在流しているSEのAudioSourceの番号を逆転
         if (_soundAudioSources[_currentSoundIndex].isPlaying)
         {
             StopSound(_currentSoundIndex, fadeOutDuration);
@@ -1299,34 +1299,34 @@ public class SoundController : MonoBehaviour
 
         _soundAudioSources[_currentSoundIndex].loop = enableLoop;
 
-        // AudioClip‚ðŽw’è
+        // AudioClipを指定
         _soundAudioSources[_currentSoundIndex].clip = audioClip;
 
-        // ƒ‰ƒ“ƒ_ƒ€‚ÉŒø‰Ê‰¹‚ðÄ¶‚·‚é
+        // ランダムに効果音を再生する
         if (enableRandom)
         {
-            // ‘—M‚³‚ê‚½ƒNƒŠƒbƒv‚Ì’·‚³‚ðŽæ“¾
+            // 送信されたクリップの長さを取得
             int clipLength = _soundAudioSources[_currentSoundIndex].clip.samples;
 
-            // ƒ‰ƒ“ƒ_ƒ€‚É—”‚ðŽæ“¾
+            // ランダムに乱数を取得
             int randomStartOffset = UnityEngine.Random.Range(0, clipLength);
 
-            // —”‚ðÄ¶ŠJŽnˆÊ’u‚ÉÝ’è
+            // 乱数を再生開始位置に設定
             _soundAudioSources[_currentSoundIndex].timeSamples = randomStartOffset;
         }
 
-        // fadeInDuration > 0 ‚Ìê‡‚ÍAƒ{ƒŠƒ…[ƒ€‚ð 0 ‚É‚·‚é
+        // fadeInDuration > 0 の場合は、ボリュームを 0 にする
         float volumeValue = fadeInDuration > 0f ? 0f : volume;
 
-        // ‰¹—ÊƒZƒbƒg
+        // 音量セット
         _soundAudioSources[_currentSoundIndex].volume = volumeValue;
 
-        // Ä¶
+        // 再生
         _soundAudioSources[_currentSoundIndex].Play();
 
         if (fadeInDuration > 0f)
         {
-            // ƒtƒ‰ƒOƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ª 0 ˆÈŠO‚Ìê‡‚ÍAƒtƒF[ƒhƒCƒ“
+            // フラグコールバーションが 0 以外の場合は、フェードイン
             _soundFadeCoroutines[_currentSoundIndex] = StartCoroutine(FadeInSound(_currentSoundIndex, volume, fadeInDuration));
         }
 
@@ -1334,12 +1334,12 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// SE‰¹‚ð’âŽ~‚·‚é
+    /// SE音を停止する
     /// </summary>
     private void StopSound(int sourceIndex,
         float duration = 0.5f)
     {
-        // ƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ÌŽw’è‚ª ‚È‚¢ ê‡‚É‚ÍA‘—M‚³‚ê‚½AudioClip‚ÉŠ„‚è“–‚Ä‚ç‚ê‚é‚·‚×‚Ä‚ÌƒR[ƒ‹ƒo[ƒVƒ‡ƒ“‚ðÄ¶‚·‚é
+        // コールバーションの指定が ない 場合には、送信されたAudioClipに割り当てられるすべてのコールバーションを再生する
         if (_soundFadeCoroutines[sourceIndex] != null)
         {
             StopCoroutine(_soundFadeCoroutines[sourceIndex]);
@@ -1359,9 +1359,9 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// ‘S‚Ä‚ÌŒø‰Ê‰¹‚ð’âŽ~‚·‚é
+    /// 全ての効果音を停止する
     /// </summary>
-    /// <param name="duration">ƒtƒ@ƒCƒ“‚Ì’·‚³</param>
+    /// <param name="duration">ファインの長さ</param>
     public void StopAllSound(float duration = 0.5f)
     {
         for (int i = 0; i < _soundAudioSources.Length; i++)
@@ -1387,28 +1387,28 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// SE‰¹‚ðƒtƒF[ƒhƒCƒ“‚³‚¹‚é
+    /// SE音をフェードインさせる
     /// </summary>
-    /// <param name="sourceIndex">ControlingCoroutine‚ÌŽw’è(0`2)</param>
-    /// <param name="volume">‰¹—Ê</param>
-    /// <param name="duration">ƒtƒF[ƒhŠÔ(sec.)</param>
+    /// <param name="sourceIndex">ControlingCoroutineの指定(0～2)</param>
+    /// <param name="volume">音量</param>
+    /// <param name="duration">フェード間(sec.)</param>
     private IEnumerator FadeInSound(int sourceIndex, float volume = 1f, float duration = 1f)
     {
-        float elapsedTime = 0f; // Œo‰ßŽžŠÔ
+        float elapsedTime = 0f; // 経過時間
 
-        // ÄŽæ“¾
+        // 再取得
         AudioSource audioSource = _soundAudioSources[sourceIndex];
 
-        float startVolume = audioSource.volume; // ƒtƒF[ƒhƒCƒ“‚Ì‰¹—Ê‚ÌŠJŽnŒ³
+        float startVolume = audioSource.volume; // フェードインの音量の開始元
 
-        // ƒ{ƒŠƒ…[ƒ€‚ð‚¾‚ñ‚¾‚ñ‘‚â‚µ‚Ä‚¢‚­ˆ—
+        // ボリュームをだんだん増やしていく処理
         while (elapsedTime < duration)
         {
-            // t‚ÌŠ„‡‚ÅŒ»Ý‚Ì‰¹—Ê‚ð•âŠÔ‚·‚éA‚±‚ê‚ÉŠî‚¿‚¢‚Ät‚Ì’l‚ð•Ï‚¦‚é
+            // tの割合で現在の音量を補間する、これに基ちいてtの値を変える
             float t = _fadeCurve.Evaluate(Mathf.Clamp01(elapsedTime / duration));
             float currentVolume = Mathf.Lerp(startVolume, volume, t);
 
-            // ‰¹—ÊƒZƒbƒg
+            // 音量セット
             audioSource.volume = currentVolume;
 
             elapsedTime += Time.unscaledDeltaTime;
@@ -1416,41 +1416,41 @@ public class SoundController : MonoBehaviour
             yield return null;
         }
 
-        // ŒãŽnññ
+        // 後始末
         audioSource.volume = volume;
         _soundFadeCoroutines[sourceIndex] = null;
     }
 
     /// <summary>
-    /// Œø‰Ê‰¹‚ðƒtƒF[ƒhƒAƒEƒg‚³‚¹‚é
+    /// 効果音をフェードアウトさせる
     /// </summary>
-    /// <param name="sourceIndex">ControlingCoroutine‚ÌŽw’è(0`2)</param>
-    /// <param name="duration">ƒtƒF[ƒhŠÔ(sec.)</param>
+    /// <param name="sourceIndex">ControlingCoroutineの指定(0～2)</param>
+    /// <param name="duration">フェード間(sec.)</param>
     private IEnumerator FadeOutSound(int sourceIndex, float volume = 0f, float duration = 1f)
     {
-        float elapsedTime = 0f; // Œo‰ßŽžŠÔ
+        float elapsedTime = 0f; // 経過時間
 
-        // ÄŽæ“¾
+        // 再取得
         AudioSource audioSource = _soundAudioSources[sourceIndex];
 
-        float startVolume = audioSource.volume; // ƒtƒF[ƒhƒAƒEƒg‚Ì‰¹—Ê‚ÌŠJŽnŒ³
+        float startVolume = audioSource.volume; // フェードアウトの音量の開始元
 
-        // ƒ{ƒŠƒ…[ƒ€‚ð‚¾‚ñ‚¾‚ñ‘‚â‚µ‚Ä‚¢‚­ˆ—
+        // ボリュームをだんだん増やしていく処理
         while (elapsedTime < duration)
         {
-            // ŠÔ•âŠÔ‚µ‚½l‚ð0`1‚É‚·‚é
+            // 間補間した値を0～1にする
             float t = Mathf.Clamp01(elapsedTime / duration);
 
-            // ƒtƒF[ƒhƒAƒEƒg‚puŽ¸¨0v‚ÌÏŽZ‚ÅŠî‚¿‚¢‚Ä t ‚Ì’l‚ð•Ï‚¦‚é
+            // フェードアウトＱ「失→0」の積算で基ちいて t の値を変える
             t = Mathf.Clamp01(1f - t);
 
-            // t‚ðƒtƒF[ƒhM†‚É’u‚«Š·‚¦‚é
+            // tをフェード信号に置き換える
             t = _fadeCurve.Evaluate(t);
 
-            // t‚ÌŠ„‡‚ÅŒ»Ý‚Ì‰¹—Ê‚ð•âŠÔ‚·‚éA‚±‚ê‚ÉŠî‚¿‚¢‚Ät‚Ì’l‚ð•Ï‚¦‚é
+            // tの割合で現在の音量を補間する、これに基ちいてtの値を変える
             float currentVolume = Mathf.Lerp(volume, startVolume, t);
 
-            // ‰¹—ÊƒZƒbƒg
+            // 音量セット
             audioSource.volume = currentVolume;
 
             elapsedTime += Time.unscaledDeltaTime;
@@ -1458,7 +1458,7 @@ public class SoundController : MonoBehaviour
             yield return null;
         }
 
-        // ŒãŽnññ
+        // 後始末
         audioSource.volume = volume;
         if (audioSource.volume == 0f)
         {
@@ -1468,10 +1468,10 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// Œ»Ý‚Ì—¬‚µ‚Ä‚¢‚éŒø‰Ê‰¹‚ðƒtƒF[ƒhƒCƒ“‚³‚¹‚é
+    /// 現在の流している効果音をフェードインさせる
     /// </summary>
-    /// <param name="volume">‰¹—Ê</param>
-    /// <param name="duration">ƒtƒF[ƒhŠÔ</param>
+    /// <param name="volume">音量</param>
+    /// <param name="duration">フェード間</param>
     public bool FadeInCurrentSound(float volume = 1f, float duration = 1f)
     {
         if (_soundAudioSources[_currentSoundIndex].clip == null) return false;
@@ -1497,10 +1497,10 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// Œ»Ý‚Ì—¬‚µ‚Ä‚¢‚éŒø‰Ê‰¹‚ðƒtƒF[ƒhƒAƒEƒg‚³‚¹‚é
+    /// 現在の流している効果音をフェードアウトさせる
     /// </summary>
-    /// <param name="volume">‰¹—Ê</param>
-    /// <param name="duration">ƒtƒF[ƒhŠÔ</param>
+    /// <param name="volume">音量</param>
+    /// <param name="duration">フェード間</param>
     public bool FadeOutCurrentSound(float volume = 0f, float duration = 1f)
     {
         if (_soundAudioSources[_currentSoundIndex].clip == null) return false;
@@ -1529,7 +1529,7 @@ public class SoundController : MonoBehaviour
     #region ãƒŽ¹Šg–‡
 
     /// <summary>
-    /// AudioMixer‚ÌExposedParameterNameŽw’è‚Å‰¹—Ê‚ð•Ï‚¦‚éB
+    /// AudioMixerのExposedParameterName指定で音量を変える。
     /// </summary>
     public void SetMixerVolume(int index, float volume, float duration = 0f)
     {
@@ -1568,7 +1568,7 @@ public class SoundController : MonoBehaviour
     }
 
     /// <summary>
-    /// AudioMixer‚Ì‰¹—Ê•ÏX‚ðÅŽn‚©‚çƒtƒF[ƒhƒCƒ“‚³‚¹‚é
+    /// AudioMixerの音量変更を最始からフェードインさせる
     /// </summary>
     private IEnumerator SetMixerVolumeCoroutine(int index, float targetVolume, float duration)
     {
@@ -1588,7 +1588,7 @@ public class SoundController : MonoBehaviour
         // Œ»ÝŽæ“¾‚µ‚Ä‚¢‚é‚à‚Ì‚ª dB ‚Ì¯à•ÏŠ·‚³‚ê‚Ä‚¢‚é
         _audioMixer.GetFloat(exposedParameterName, out float startDb);
 
-        // Œ»Ý‚Ì‰¹—Ê‚ðŠî‚É‚·‚é
+        // 現在の音量を基にする
         float startVolume = Mathf.Pow(10f, startDb / 20f);
 
         while (elapsedTime < duration)
@@ -1617,11 +1617,11 @@ public class SoundController : MonoBehaviour
 
     #endregion
 
-    #region ƒV[ƒ“‘JˆÚ‚É‚æ‚éBGMØ‚è‘Ö‚¦
+    #region シーン遷移によるBGM切り替え
 
     public void ResetAtBattlePhaseStart(SceneController.GamePhase fromPhase)
     {
-        // ReportPhaseŽž
+        // ReportPhase時
         if (_enemyExplosionCoroutine != null)
         {
             StopCoroutine(_enemyExplosionCoroutine);
@@ -1654,7 +1654,7 @@ public class SoundController : MonoBehaviour
         }
 
         // Result‚Ì‰¹‚Æ‚©‚ð¡”²”»’èã‚É—¬‚·‚à’ì‚¦‚ÄŒÂX‚ÉÄ¶‚·‚é‚½‚ß
-        // ŒøŽv‚¢‚Â‚¢‚½
+        // 効思いついた
         StopAllSound(0.4f);
         StopAllBGM(0.4f);
 
