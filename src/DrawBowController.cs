@@ -170,10 +170,8 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         _canRedisplayUIOnPointerUp = true;
         _hasShownCancelText = false;
 
-        var rt1 = _skillBtnRUIPC.gameObject.GetComponent<RectTransform>();
-        _skillBtnROriginPos = rt1.anchoredPosition;
-        var rt2 = _skillBtnLUIPC.gameObject.GetComponent<RectTransform>();
-        _skillBtnLOriginPos = rt2.anchoredPosition;
+        _skillBtnROriginPos = _skillBtnRUIPC.gameObject.GetComponent<RectTransform>().anchoredPosition;
+        _skillBtnLOriginPos = _skillBtnLUIPC.gameObject.GetComponent<RectTransform>().anchoredPosition;
 
         _drawBtn = _drawBtnRT.gameObject.GetComponent<Button>();
         _bowstringRImage = _bowstringRRT.gameObject.GetComponent<Image>();
@@ -192,7 +190,6 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
             var iconObj = iconRT.gameObject;
             var skillIconUIPC = iconObj.GetComponent<UIParamChanger>();
             _skillIconUIPCList.Add(skillIconUIPC);
-            var iconEH = iconObj.GetComponent<SkillIconEventHandler>();
         }
         
         HideUI();
@@ -278,9 +275,9 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         RectTransformUtility.ScreenPointToLocalPointInRectangle(_mainCanvasRT,
             RectTransformUtility.WorldToScreenPoint(_uiCamera, endBowstringPosW), _uiCamera,
             out var endBowStringPosL);
-        float rectAngleL = Vector2.Distance(drawBtnPos, endBowStringPosL);
-        _bowstringRRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rectAngleL);
-        _bowstringLRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rectAngleL);
+        float bowstringLength = Vector2.Distance(drawBtnPos, endBowStringPosL);
+        _bowstringRRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, bowstringLength);
+        _bowstringLRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, bowstringLength);
 
         Vector2 dirToMiddle = Vector2.zero - drawBtnPos;
         Vector2 dirToTarget = endBowStringPosL - drawBtnPos;
@@ -1108,25 +1105,25 @@ public class DrawBowController : MonoBehaviour, IPointerDownHandler, IPointerUpH
         SwitchBtnsInteract(0f, false);
     }
 
-    private void SwitchBtnsInteract(float delaySeconds, bool b)
+    private void SwitchBtnsInteract(float delaySeconds, bool interactable)
     {
         if (_btnIntaractCoroutine != null)
         {
             StopCoroutine(_btnIntaractCoroutine);
         }
 
-        _btnIntaractCoroutine = StartCoroutine(SwitchBtnsInteractCoroutine(delaySeconds, b));
+        _btnIntaractCoroutine = StartCoroutine(SwitchBtnsInteractCoroutine(delaySeconds, interactable));
     }
 
 
-    private IEnumerator SwitchBtnsInteractCoroutine(float delaySeconds, bool b)
+    private IEnumerator SwitchBtnsInteractCoroutine(float delaySeconds, bool interactable)
     {
         if (delaySeconds > 0)
             yield return new WaitForSeconds(delaySeconds);
 
         foreach (var button in _buttons)
         {
-            button.interactable = b;
+            button.interactable = interactable;
         }
 
         _btnIntaractCoroutine = null;
