@@ -462,7 +462,7 @@ public class ArrowController : MonoBehaviour
                         // 上昇が終わる直前から、精霊のキラキラを見せる
                         if (normalizedRising > 0.9f && !_hasCalledFrictionAuraSetting)
                         {
-                            if (playerLv == 2)
+                            if (playerLv == (int)TravelMode.Spaceship)
                             {
                                 _frictionAuraController.DecreaseAlpha(0.5f);
                             }
@@ -515,7 +515,7 @@ public class ArrowController : MonoBehaviour
                         
                         _hasRisedAndWaitDoneLightning = true;
                         
-                        if (playerLv == 2)
+                        if (playerLv == (int)TravelMode.Spaceship)
                         {
                             _frictionAuraController.IncreaseAlpha(0.2f);
                         }
