@@ -455,8 +455,7 @@ public class ArrowController : MonoBehaviour
                         var normalizedRising = Mathf.Clamp01(_risingCount / _risingDuration);
                         normalizedRising = _risingCurve.Evaluate(normalizedRising);
 
-                        var spline = Mathf.Lerp(_risingInitialPercentage, RisingEndRate, normalizedRising);
-                        _shotInfo.SetCurrentSplineRate(spline);
+                        _shotInfo.SetCurrentSplineRate(Mathf.Lerp(_risingInitialPercentage, RisingEndRate, normalizedRising));
 
                         
                         // 上昇が終わる直前から、精霊のキラキラを見せる
@@ -537,8 +536,7 @@ public class ArrowController : MonoBehaviour
                             _ => throw new ArgumentOutOfRangeException()
                         };
                             
-                        var value = ArrowSpeed + additionalSpeed;
-                        _shotInfo.SetArrowSpeed(value);
+                        _shotInfo.SetArrowSpeed(ArrowSpeed + additionalSpeed);
                         
                         _targetFlightTime = SplineLength / ArrowSpeed;
                     
@@ -696,8 +694,7 @@ public class ArrowController : MonoBehaviour
 
         if (currentPosY - _latestPosY < 0)
         {
-            var value = ArrowSpeed + _gravityAcceleration * Time.deltaTime;
-            _shotInfo.SetArrowSpeed(value);
+            _shotInfo.SetArrowSpeed(ArrowSpeed + _gravityAcceleration * Time.deltaTime);
             
             // 目標の飛行時間を更新
             _targetFlightTime = SplineLength / ArrowSpeed;
