@@ -31,9 +31,6 @@ public class EnemyAnimStateController : StateMachineBehaviour {
     /// </summary>
     public override void OnStateExit (Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
         if(OnStateExitListener != null) {
-            var clip = animator.GetCurrentAnimatorClipInfo(0);
-            var clipLength = clip.Length;
-
             OnStateExitListener();
         }
 
