@@ -18,7 +18,7 @@ public class CanvasGroupController : MonoBehaviour
             new Keyframe(0f, 0f, 0f, 0f),
             new Keyframe(1f, 1f, 2f, 0f)
         ),
-        new AnimationCurve(  // Take out
+        new AnimationCurve(  // ease-out
             new Keyframe(0f, 0f, 0f, 2f),
             new Keyframe(1f, 1f, 0f, 0f)
         )
