@@ -26,8 +26,7 @@ public class UIPingPongMover : MonoBehaviour
     private IEnumerator Start()
     {
         _canMove = true;
-        float time;
-        time = _phase;
+        float time = _phase;
         while(_canMove)
         {
             time += Time.deltaTime * _speed;
