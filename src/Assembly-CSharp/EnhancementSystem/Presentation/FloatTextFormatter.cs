@@ -54,26 +54,26 @@ public class FloatTextFormatter : MonoBehaviour
         }
 
         // 変換表で表示する
-        string SpriteIndexChanger = ""; 
+        string spriteText = ""; 
 
         // 整数の間
         for (int i = separatedNum.Count - 1; _decimalPlaces <= i; i--)
         {
-            SpriteIndexChanger += "<sprite index=" + separatedNum[i].ToString() + " tint=1>";
+            spriteText += "<sprite index=" + separatedNum[i].ToString() + " tint=1>";
         }
 
         //Voffsetの値は表示幅に左右される: TMPのFont Styleに注意
         // 小数点
-        SpriteIndexChanger += "<size=50%><voffset=-0.4em><sprite index=10 tint=1>";
+        spriteText += "<size=50%><voffset=-0.4em><sprite index=10 tint=1>";
 
         // 小数点の後
         for (int i = _decimalPlaces - 1; i >= 0; i--)
         {
-            SpriteIndexChanger += "<sprite index=" + separatedNum[i].ToString() + " tint=1>";
+            spriteText += "<sprite index=" + separatedNum[i].ToString() + " tint=1>";
         }
-        SpriteIndexChanger += "</voffset></size>";
+        spriteText += "</voffset></size>";
 
-        _tmp.SetText(SpriteIndexChanger, true);
+        _tmp.SetText(spriteText, true);
     }
 
     private float RoundToDecimalPlaces(float value, int decimalPlaces, RoundingMethod method)
